@@ -2,7 +2,7 @@ using System;
 using Newtonsoft.Json;
 using System.Collections.Specialized;
 using BitFactory.Logging;
-using IxdeNia.Registries.Business.Utilities;
+using VeteransAffairs.Registries.Business.Utilities;
 
 namespace EFR_Lib
 {
@@ -153,9 +153,9 @@ namespace EFR_Lib
 
                     var tokenResponse = TokenValidator.ValidateAndReturnToken(response);
 
-                    // The user ID is recorded in the collection so that RemoveAllCacheKeys can
-                    // find it later.
-                    CacheHelper.AddKeyToCollection(_allCollectionsKey, userId);
+                    // The user's cache key is recorded in the collection so that RemoveAllCacheKeys
+                    // can find it later.
+                    CacheHelper.AddKeyToCollection(_allCollectionsKey, cacheKey);
 
                     return new AccessToken(tokenResponse);
                 }

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Data.Linq;
 using System.Linq;
 using System.Linq.Dynamic;
-using IxdeNia.Registries.Business;
-using IxdeNia.Registries.BusinessManager;
+using VeteransAffairs.Registries.Business;
+using VeteransAffairs.Registries.BusinessManager;
 
 namespace EFR_Lib
 {

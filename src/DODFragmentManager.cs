@@ -158,11 +158,10 @@ namespace EFR_Lib
                 if (_db.DoD_FRAGMENT_DATA_RECEIVELOGs
                     .Where(e => e.PATIENTSNUM.Replace(" ", "").Replace("-", "").Equals(ssn.Replace(" ", "").Replace("-", ""))).Count() > 0)
                 {
-                    // Despite the method name, this takes the earliest ORIGINALINPUTDATE among the
-                    // patient's receive log rows.
+                    // The newest ORIGINALINPUTDATE among the patient's receive log rows.
                     originalInputDate = _db.DoD_FRAGMENT_DATA_RECEIVELOGs
                                     .Where(e => e.PATIENTSNUM.Replace(" ", "").Replace("-", "").Equals(ssn.Replace(" ", "").Replace("-", "")))
-                                                    .Select(e => e.ORIGINALINPUTDATE).Min();
+                                                    .Select(e => e.ORIGINALINPUTDATE).Max();
                 }
 
                 return originalInputDate;

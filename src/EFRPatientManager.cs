@@ -7,6 +7,7 @@ using VeteransAffairs.Registries.Business;
 using VeteransAffairs.Registries.BusinessManager;
 using VeteransAffairs.Registries.BusinessManager.Utilities;
 using System.Data.Linq;
+using BitFactory.Logging;
 
 namespace EFR_Lib
 {

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Data.Linq;
 using System.Linq;
 using System.Linq.Expressions;
-using IxdeNia.Registries.Business;
-using IxdeNia.Registries.BusinessManager;
-using IxdeNia.Registries.BusinessManager.Utilities;
+using VeteransAffairs.Registries.Business;
+using VeteransAffairs.Registries.BusinessManager;
+using VeteransAffairs.Registries.BusinessManager.Utilities;
 
 namespace EFR_Lib
 {

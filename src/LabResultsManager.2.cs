@@ -76,6 +76,109 @@ namespace EFR_Lib
             new LabResultsTrackingManager().Update(change);
         }
 
+        /// <summary>
+        /// Fragments of an activity with their analyses; deferred loading is off, so only these
+        /// relations can be read after the context is disposed.
+        /// </summary>
+        private void SetLoadwithForLabResults(RegistriesDataAccess db)
+        {
+            DataLoadOptions dlo = new DataLoadOptions();
+            dlo.LoadWith<FRAGMENT_ANALYSI>(e => e.ANALYSIS_DETAILs);
+            db.LoadOptions = dlo;
+            db.DeferredLoadingEnabled = false;
+        }
+
+        private void SetLoadWithForFragments(RegistriesDataAccess db)
+        {
+            DataLoadOptions dlo = new DataLoadOptions();
+            dlo.LoadWith<FRAGMENT_ANALYSI>(e => e.ANALYSIS_DETAILs);
+            dlo.LoadWith<ANALYSIS_DETAIL>(e => e.STD_ANALYSISMETHOD);
+            dlo.LoadWith<ANALYSIS_DETAIL>(e => e.STD_ANALYTETYPE);
+            dlo.LoadWith<ANALYSIS_DETAIL>(e => e.STD_FRAGMENT_ANALYSIS_TYPE);
+            db.LoadOptions = dlo;
+            db.DeferredLoadingEnabled = false;
+        }
+
+        /// <summary>
+        /// The whole result graph of an activity, so that the copy holds every specimen and fragment
+        /// analysis with their details.
+        /// </summary>
+        private void SetLoadwithForLabResultsCreateNewCopy(RegistriesDataAccess db)
+        {
+            DataLoadOptions dlo = new DataLoadOptions();
+            dlo.LoadWith<WKF_CASE_ACTIVITY>(e => e.SPECIMEN_ANALYSIs);
+            dlo.LoadWith<WKF_CASE_ACTIVITY>(e => e.FRAGMENT_ANALYSIs);
+            dlo.LoadWith<SPECIMEN_ANALYSI>(e => e.ANALYSIS_DETAILs);
+            dlo.LoadWith<FRAGMENT_ANALYSI>(e => e.ANALYSIS_DETAILs);
+            db.LoadOptions = dlo;
+            db.DeferredLoadingEnabled = false;
+        }
+
+        /// <summary>
+        /// Writes one history entry per modified member of an analyte, using a display label for
+        /// the known columns.
+        /// </summary>
+        private void ProcessAnalysisDetailUpdate(ANALYSIS_DETAIL details, RegistriesLinqDataContext context, int caseId)
+        {
+            ModifiedMemberInfo[] modifiedMembers = context.ANALYSIS_DETAILs.GetModifiedMembers(details);
+            string fieldDescription = string.Empty;
+            foreach (ModifiedMemberInfo item in modifiedMembers)
+            {
+                switch (item.Member.Name)
+                {
+                    case "ANALYTE_NAME":
+                        fieldDescription = "Analyte";
+                        break;
+                    case "TEST_NAME":
+                        fieldDescription = "Test Name";
+                        break;
+                    case "RESULT_TEXT":
+                        fieldDescription = "Result";
+                        break;
+                    case "LAB_REFERENCE_RANGE":
+                        fieldDescription = "Reference Range";
+                        break;
+                }
+
+                CreateHistoryLogEntry(fieldDescription, item, context, caseId, "UpdateAnalyteField");
+            }
+        }
+
+        /// <summary>
+        /// Logs one change-tracking entry for a changed field of the case's results.
+        /// </summary>
+        private void CreateHistoryLogEntry(string field, ModifiedMemberInfo info, RegistriesLinqDataContext context, int id, string action)
+        {
+            var change = new LABRESULT_CHANGE_TRACKING();
+            change.SetAsChangeTrackingRoot();
+            change.WKF_CASE_ID = id;
+            change.CHANGE_DATE = context.GetSystemDate();
+            change.CHANGE_FIELD = field;
+            change.CHANGE_DESCRIPTION = "'" + FormatHistoryValue(info.OriginalValue) + "' was changed to '" + FormatHistoryValue(info.CurrentValue) + "'";
+            change.SetAsInsertOnSubmit();
+            new LabResultsTrackingManager().Update(change);
+        }
+
+        /// <summary>
+        /// Logs one change-tracking entry for an analyte added to or deleted from the case's results.
+        /// </summary>
+        private void CreateHistoryLogEntry(string field, RegistriesLinqDataContext context, ANALYSIS_DETAIL details, int id, string action, ModifiedMemberInfo info)
+        {
+            var change = new LABRESULT_CHANGE_TRACKING();
+            change.SetAsChangeTrackingRoot();
+            change.WKF_CASE_ID = id;
+            change.CHANGE_DATE = context.GetSystemDate();
+            change.CHANGE_FIELD = field;
+            change.CHANGE_DESCRIPTION = "Analyte \"" + details.ANALYTE_NAME + "\" " + (action == "deleteAnalyte" ? "deleted." : "added.");
+            change.SetAsInsertOnSubmit();
+            new LabResultsTrackingManager().Update(change);
+        }
+
+        private static string FormatHistoryValue(object value)
+        {
+            return value is DateTime ? ((DateTime)value).ToShortDateString() : Convert.ToString(value);
+        }
+
         public int GetLabOrderId(int ActivityId)
         {
             // Assigns the shared _db field, which is disposed when the using block ends.

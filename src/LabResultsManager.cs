@@ -3,12 +3,12 @@ using System.Linq;
 using System.Web;
 using System.Data.Linq;
 using System;
-using IxdeNia.Registries.BusinessManager.Utilities;
+using VeteransAffairs.Registries.BusinessManager.Utilities;
 
-using Registries = IxdeNia.Registries;
-using RegistriesDA = IxdeNia.Registries.Business;
-using RegistriesBO = IxdeNia.Registries.BusinessManager;
-using RegistriesMag = IxdeNia.Registries.BusinessManager.Utilities;
+using Registries = VeteransAffairs.Registries;
+using RegistriesDA = VeteransAffairs.Registries.Business;
+using RegistriesBO = VeteransAffairs.Registries.BusinessManager;
+using RegistriesMag = VeteransAffairs.Registries.BusinessManager.Utilities;
 
 namespace EFR_Lib
 {

@@ -12,7 +12,7 @@ namespace EFR_Lib
         /// <param name="a"></param>
         /// <param name="b"></param>
         /// <returns></returns>
-        public static bool ContainsAllItems<T>(IEnumerable<T> a, IEnumerable<T> b)
+        public static bool ContainsAllItems<T>(this IEnumerable<T> a, IEnumerable<T> b)
         {
             return !b.Except(a).Any();
         }

@@ -6,7 +6,7 @@ using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using IxdeNia.Registries.Business.Utilities;
+using VeteransAffairs.Registries.Business.Utilities;
 
 namespace EFR_Lib
 {
@@ -338,7 +338,7 @@ namespace EFR_Lib
         private bool AuthorizedUser(string userId)
         {
             var registry = Helpers.GetConfigEntry("Registry");
-            var userManager = new IxdeNia.Registries.BusinessManager.UserAccountManager(userId, registry);
+            var userManager = new VeteransAffairs.Registries.BusinessManager.UserAccountManager(userId, registry);
             var roles = userManager.GetRoles();
             // A user with a null or empty role list is refused before any role is checked.
             if (roles == null || !roles.Any())
