@@ -1,5 +1,5 @@
-// The entities of the registry database, mapped with LINQ to SQL attributes. Generated from a
-// column list and kept in this one file; see db/ for the tables they map.
+// The entities of the registry database, mapped with LINQ to SQL attributes; db/01_tables.sql
+// holds the tables they map. Each collection sets its items' reference back to the parent.
 using System;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
@@ -377,6 +377,10 @@ namespace VeteransAffairs.Registries.Business
         [Column()] public DateTime? LAB_SEND_DATE { get; set; }
         [Column()] public DateTime? LAB_RECEIVED_DATE { get; set; }
         [Column()] public DateTime? LAB_RETURN_DATE { get; set; }
+        [Column()] public DateTime? LAB_REPORT_DATE { get; set; }
+        [Column()] public string LAB_ID_NUMBER { get; set; }
+        [Column()] public string METALS_LAB_CODE { get; set; }
+        [Column()] public DateTime? FRAGMENT_PROD_EVENT_DATE { get; set; }
         EntityRef<WKF_CASE_ACTIVITY> _WKF_CASE_ACTIVITY;
         [Association(Name = "WKF_CASE_ACTIVITY_LAB_ORDER_WKF_CASE_ACTIVITY_ID", Storage = "_WKF_CASE_ACTIVITY", ThisKey = "WKF_CASE_ACTIVITY_ID", OtherKey = "WKF_CASE_ACTIVITY_ID", IsForeignKey = true)]
         public WKF_CASE_ACTIVITY WKF_CASE_ACTIVITY { get { return _WKF_CASE_ACTIVITY.Entity; } set { _WKF_CASE_ACTIVITY.Entity = value; } }
@@ -410,6 +414,12 @@ namespace VeteransAffairs.Registries.Business
     {
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int SPECIMEN_ANALYSIS_ID { get; set; }
         [Column()] public int WKF_CASE_ACTIVITY_ID { get; set; }
+        [Column()] public string LAB_UID_NUMBER { get; set; }
+        [Column()] public DateTime? LAB_REPORT_DATE { get; set; }
+        [Column()] public DateTime? SPECIMEN_COLLECTION_DATE { get; set; }
+        [Column()] public decimal? TIME_ELAPSED_NUMBER { get; set; }
+        [Column()] public decimal? TOTAL_VOLUME_NUMBER { get; set; }
+        [Column()] public decimal? ANALYTE_VOLUME_NUMBER { get; set; }
         EntityRef<WKF_CASE_ACTIVITY> _WKF_CASE_ACTIVITY;
         [Association(Name = "WKF_CASE_ACTIVITY_SPECIMEN_ANALYSI_WKF_CASE_ACTIVITY_ID", Storage = "_WKF_CASE_ACTIVITY", ThisKey = "WKF_CASE_ACTIVITY_ID", OtherKey = "WKF_CASE_ACTIVITY_ID", IsForeignKey = true)]
         public WKF_CASE_ACTIVITY WKF_CASE_ACTIVITY { get { return _WKF_CASE_ACTIVITY.Entity; } set { _WKF_CASE_ACTIVITY.Entity = value; } }
