@@ -22,6 +22,12 @@ BEGIN
   END IF;
 END $$;
 
+-- ISNULL(x, y) and two-argument COALESCE: as COALESCE, and also bit with int (LINQ to SQL sends the
+-- constant of x.FLAG ?? true as an int), giving int as T-SQL does.
+CREATE OR REPLACE FUNCTION public.tsql_coalesce(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS 'SELECT COALESCE($1, $2)';
+CREATE OR REPLACE FUNCTION public.tsql_coalesce(boolean, integer) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT COALESCE($1::integer, $2)';
+CREATE OR REPLACE FUNCTION public.tsql_coalesce(integer, boolean) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT COALESCE($1, $2::integer)';
+
 -- CHARINDEX(find, in[, start])
 CREATE OR REPLACE FUNCTION public.charindex(text, text) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT strpos($2, $1)';
 CREATE OR REPLACE FUNCTION public.charindex(text, text, integer) RETURNS integer LANGUAGE sql IMMUTABLE AS
