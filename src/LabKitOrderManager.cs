@@ -209,6 +209,7 @@ namespace EFR_Lib
             dlo.LoadWith<REFERRAL>(e => e.STD_INSTITUTION);
             dlo.LoadWith<WKF_CASE>(e => e.STD_WKFCASETYPE);
             dlo.LoadWith<WKF_CASE>(e => e.REFERRAL);
+            dlo.LoadWith<WKF_CASE_ACTIVITY>(e => e.WKF_CASE);
             db.LoadOptions = dlo;
             // With deferred loading off, any association not listed in LoadWith stays null or
             // empty after the query, so code that reads a new navigation must add it here.
@@ -367,13 +368,12 @@ namespace EFR_Lib
                         a => a.WKF_CASE.REFERRAL.STD_INSTITUTION_ID == instId
                              && a.WKF_CASE.STD_WKFCASETYPE_ID == kitTypeId);
 
-                // This line and the loop and projection below each enumerate resultSet again,
-                // which runs the query against the database again each time. So address values set
-                // in the loop are not guaranteed to reach CompletedKitOrders or the returned list.
+                // The loop fills in the facility's address where an order has none, on the loaded
+                // activities that both the graph and the returned list are made from.
                 CompletedKitOrders = resultSet.ToList();
 
                 var cityStateManager = new CityStateManager();
-                foreach (WKF_CASE_ACTIVITY wCase in resultSet)
+                foreach (WKF_CASE_ACTIVITY wCase in CompletedKitOrders)
                     if (string.IsNullOrEmpty(wCase.ADDRESS_LINE1))
                         if (wCase.WKF_CASE.REFERRAL.STD_INSTITUTION != null)
                         {
@@ -424,9 +424,7 @@ namespace EFR_Lib
                         }
 
 
-                // The projection is built from resultSet, which is still a query, so its values
-                // come from the database rather than from the entities changed in the loop above.
-                return resultSet.Select(a => new LabKitOrderPatientsBO
+                return CompletedKitOrders.Select(a => new LabKitOrderPatientsBO
                 {
                     WkfCaseId = a.WKF_CASE_ID,
                     AddressLine1 = a.ADDRESS_LINE1,

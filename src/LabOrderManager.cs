@@ -358,19 +358,19 @@ namespace EFR_Lib
             item.WKF_CASE_ID = id;
             item.CHANGE_DATE = context.GetSystemDate();
 
-            // Only DateTime and String members produce values; other types, and a null original
-            // value, are not handled, leaving the description with empty quotes for other types.
-            switch (info.OriginalValue.GetType().Name)
+            // Only DateTime and String members produce values (a null one gives empty quotes); other
+            // types leave the description with empty quotes.
+            switch ((info.OriginalValue ?? info.CurrentValue)?.GetType().Name)
             {
                 case "DateTime":
-                    originalValue = ((DateTime)info.OriginalValue).ToShortDateString();
+                    originalValue = (info.OriginalValue as DateTime?)?.ToShortDateString();
                     // Dates are recorded without time using the current culture's short date
                     // format.
-                    currentValue = ((DateTime)info.CurrentValue).ToShortDateString();
+                    currentValue = (info.CurrentValue as DateTime?)?.ToShortDateString();
                     break;
                 case "String":
-                    originalValue = info.OriginalValue.ToString();
-                    currentValue = info.CurrentValue.ToString();
+                    originalValue = info.OriginalValue?.ToString();
+                    currentValue = info.CurrentValue?.ToString();
                     break;
             }
 

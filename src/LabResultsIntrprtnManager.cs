@@ -480,9 +480,8 @@ namespace EFR_Lib
                                               && (t1.WKF_CASE.REFERRAL.STD_REGISTRY_ID == UserMgr.RegistryId)
                                               && (t1.STD_WKFACTIVITYSTS_ID == Convert.ToInt16(WorkflowCaseActivityStatus.WAITING_FOR_REVIEW))
                                        select t1;
-                // The query is returned unrun while its context is disposed by the using block, so
-                // it has to be enumerated before this method returns.
-                return selectexpression.Select(x => x);
+                // The query runs here, before the using block disposes its context.
+                return selectexpression.Select(x => x).ToList().AsQueryable();
             }
         }
 

@@ -9,6 +9,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.PATIENT")]
     public partial class PATIENT : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int PATIENT_ID { get; set; }
         [Column()] public string PATIENT_ICN { get; set; }
         [Column(Name = "SNUM")] public string Snum { get; set; }
@@ -88,6 +89,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.VTA_PATIENT")]
     public partial class VTA_PATIENT : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int VTA_PATIENT_ID { get; set; }
         [Column()] public int PATIENT_ID { get; set; }
         EntityRef<PATIENT> _PATIENT;
@@ -98,6 +100,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.REGISTRY_DEMOGRAPHIC")]
     public partial class REGISTRY_DEMOGRAPHIC : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int REGISTRY_DEMOGRAPHIC_ID { get; set; }
         [Column()] public int PATIENT_ID { get; set; }
         [Column()] public int STD_REGISTRY_ID { get; set; }
@@ -126,6 +129,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.EFR_ICD9_DIAG")]
     public partial class EFR_ICD9_DIAG : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int EFR_ICD9_DIAG_ID { get; set; }
         [Column()] public int PATIENT_ID { get; set; }
         [Column()] public DateTime? ENCOUNTER_DATETIME { get; set; }
@@ -145,6 +149,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.RELATED_LAB_TEST")]
     public partial class RELATED_LAB_TEST : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int RELATED_LAB_TEST_ID { get; set; }
         [Column()] public int PATIENT_ID { get; set; }
         EntityRef<PATIENT> _PATIENT;
@@ -157,6 +162,7 @@ namespace VeteransAffairs.Registries.Business
     [InheritanceMapping(Code = 0, Type = typeof(REFERRAL), IsDefault = true)]
     public partial class REFERRAL : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int REFERRAL_ID { get; set; }
         [Column(IsDiscriminator = true)] public int STD_REGISTRY_ID { get; set; }
         [Column()] public int PATIENT_ID { get; set; }
@@ -206,11 +212,13 @@ namespace VeteransAffairs.Registries.Business
 
     public partial class EFR_REFERRAL : REFERRAL
     {
+        new void OnLoaded() { base.OnLoaded(); }
     }
 
     [Table(Name = "dbo.REFERRAL_DETAIL")]
     public partial class REFERRAL_DETAIL : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int REFERRAL_DETAIL_ID { get; set; }
         [Column()] public int REFERRAL_ID { get; set; }
         [Column()] public int? STD_HEALTHFACTOR_ID { get; set; }
@@ -225,6 +233,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.CONTACT_LOG")]
     public partial class CONTACT_LOG : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int CONTACT_LOG_ID { get; set; }
         [Column()] public int REFERRAL_ID { get; set; }
         [Column()] public DateTime? CONTACT_DATE { get; set; }
@@ -245,6 +254,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.WKF_CASE")]
     public partial class WKF_CASE : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int WKF_CASE_ID { get; set; }
         [Column()] public int? REFERRAL_ID { get; set; }
         [Column()] public int? PATIENT_ID { get; set; }
@@ -278,6 +288,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.TBI_TRACKING")]
     public partial class TBI_TRACKING : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int TBI_TRACKING_ID { get; set; }
         [Column()] public int WKF_CASE_ID { get; set; }
         EntityRef<WKF_CASE> _WKF_CASE;
@@ -288,28 +299,29 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.WKF_CASE_ACTIVITY")]
     public partial class WKF_CASE_ACTIVITY : EntityBase
     {
-        [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int WKF_CASE_ACTIVITY_ID { get; set; }
-        [Column()] public int WKF_CASE_ID { get; set; }
-        [Column()] public int STD_WKFACTIVITYTYPE_ID { get; set; }
-        [Column()] public int STD_WKFACTIVITYSTS_ID { get; set; }
-        [Column()] public bool ARCHIVED_FLAG { get; set; }
-        [Column()] public bool FOLLOWUP_REQUIRED_FLAG { get; set; }
-        [Column()] public string ADDRESS_LINE1 { get; set; }
-        [Column()] public string ADDRESS_LINE2 { get; set; }
-        [Column()] public string ADDRESS_LINE3 { get; set; }
-        [Column()] public string CITY { get; set; }
-        [Column()] public string STATE { get; set; }
-        [Column()] public string POSTAL_CODE { get; set; }
-        [Column()] public string ZIP_PLUS_4 { get; set; }
-        [Column()] public string COUNTY { get; set; }
-        [Column()] public string COUNTRY { get; set; }
-        [Column()] public string CONTACT_NAME { get; set; }
-        [Column()] public string CONTACT_PHONE { get; set; }
-        [Column()] public string REPRESENTATIVE_NAME { get; set; }
-        [Column()] public DateTime? KIT_ORDER_DATE { get; set; }
-        [Column()] public bool? KIT_USE_STOCK_FLAG { get; set; }
-        [Column()] public DateTime? RECEIVED_DATE { get; set; }
-        [Column()] public DateTime? UPDATED { get; set; }
+        new void OnLoaded() { base.OnLoaded(); }
+        [Column(IsPrimaryKey = true, IsDbGenerated = true, UpdateCheck = UpdateCheck.Never)] public int WKF_CASE_ACTIVITY_ID { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public int WKF_CASE_ID { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public int STD_WKFACTIVITYTYPE_ID { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public int STD_WKFACTIVITYSTS_ID { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public bool ARCHIVED_FLAG { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public bool FOLLOWUP_REQUIRED_FLAG { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string ADDRESS_LINE1 { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string ADDRESS_LINE2 { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string ADDRESS_LINE3 { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string CITY { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string STATE { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string POSTAL_CODE { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string ZIP_PLUS_4 { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string COUNTY { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string COUNTRY { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string CONTACT_NAME { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string CONTACT_PHONE { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public string REPRESENTATIVE_NAME { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public DateTime? KIT_ORDER_DATE { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public bool? KIT_USE_STOCK_FLAG { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public DateTime? RECEIVED_DATE { get; set; }
+        [Column(UpdateCheck = UpdateCheck.Never)] public DateTime? UPDATED { get; set; }
         EntityRef<WKF_CASE> _WKF_CASE;
         [Association(Name = "WKF_CASE_WKF_CASE_ACTIVITY_WKF_CASE_ID", Storage = "_WKF_CASE", ThisKey = "WKF_CASE_ID", OtherKey = "WKF_CASE_ID", IsForeignKey = true)]
         public WKF_CASE WKF_CASE { get { return _WKF_CASE.Entity; } set { _WKF_CASE.Entity = value; } }
@@ -355,6 +367,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.SHIPPING_DETAIL")]
     public partial class SHIPPING_DETAIL : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int SHIPPING_DETAIL_ID { get; set; }
         [Column()] public int WKF_CASE_ACTIVITY_ID { get; set; }
         [Column()] public int? STD_SHIPMENTSTS_ID { get; set; }
@@ -371,6 +384,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.LAB_ORDER")]
     public partial class LAB_ORDER : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int LAB_ORDER_ID { get; set; }
         [Column()] public int WKF_CASE_ACTIVITY_ID { get; set; }
         [Column()] public string BSO_NUMBER { get; set; }
@@ -396,6 +410,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.LAB_ORDER_DETAIL")]
     public partial class LAB_ORDER_DETAIL : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int LAB_ORDER_DETAIL_ID { get; set; }
         [Column()] public int LAB_ORDER_ID { get; set; }
         EntityRef<LAB_ORDER> _LAB_ORDER;
@@ -406,12 +421,14 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.LAB_ORDER_STATIC")]
     public partial class LAB_ORDER_STATIC : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int LAB_ORDER_STATIC_ID { get; set; }
     }
 
     [Table(Name = "dbo.SPECIMEN_ANALYSIS")]
     public partial class SPECIMEN_ANALYSI : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int SPECIMEN_ANALYSIS_ID { get; set; }
         [Column()] public int WKF_CASE_ACTIVITY_ID { get; set; }
         [Column()] public string LAB_UID_NUMBER { get; set; }
@@ -435,6 +452,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.FRAGMENT_ANALYSIS")]
     public partial class FRAGMENT_ANALYSI : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int FRAGMENT_ANALYSIS_ID { get; set; }
         [Column()] public int WKF_CASE_ACTIVITY_ID { get; set; }
         [Column()] public string FRAGMENT_ID_NUMBER { get; set; }
@@ -454,6 +472,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.ANALYSIS_DETAIL")]
     public partial class ANALYSIS_DETAIL : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int ANALYSIS_DETAIL_ID { get; set; }
         [Column()] public int? SPECIMEN_ANALYSIS_ID { get; set; }
         [Column()] public int? FRAGMENT_ANALYSIS_ID { get; set; }
@@ -500,6 +519,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.INTERPRETATION_LETTER")]
     public partial class INTERPRETATION_LETTER : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int INTERPRETATION_LETTER_ID { get; set; }
         [Column()] public int WKF_CASE_ACTIVITY_ID { get; set; }
         [Column()] public bool PRINT_QUEUE { get; set; }
@@ -528,12 +548,14 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.LETTER_BATCH_PRINTING_STATUS")]
     public partial class LETTER_BATCH_PRINTING_STATUS : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int LETTER_BATCH_PRINTING_STATUS_ID { get; set; }
     }
 
     [Table(Name = "dbo.QUES_BIOLOGICAL_MONITORING_SPECIMEN_COLLECTION_KIT")]
     public partial class QUES_BIOLOGICAL_MONITORING_SPECIMEN_COLLECTION_KIT : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int QUES_BIOLOGICAL_MONITORING_SPECIMEN_COLLECTION_KIT_ID { get; set; }
         [Column()] public int WKF_CASE_ACTIVITY_ID { get; set; }
         EntityRef<WKF_CASE_ACTIVITY> _WKF_CASE_ACTIVITY;
@@ -544,6 +566,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.QUES_FRAGMENT_SPECIMEN_COLLECTION_KIT_FORM")]
     public partial class QUES_FRAGMENT_SPECIMEN_COLLECTION_KIT_FORM : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int QUES_FRAGMENT_SPECIMEN_COLLECTION_KIT_FORM_ID { get; set; }
         [Column()] public int WKF_CASE_ACTIVITY_ID { get; set; }
         EntityRef<WKF_CASE_ACTIVITY> _WKF_CASE_ACTIVITY;
@@ -554,6 +577,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.LABRESULT_CHANGE_TRACKING")]
     public partial class LABRESULT_CHANGE_TRACKING : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int LABRESULT_CHANGE_TRACKING_ID { get; set; }
         [Column()] public int WKF_CASE_ID { get; set; }
         [Column()] public string CHANGE_FIELD { get; set; }
@@ -564,6 +588,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.DOD_FRAGMENT_LAB")]
     public partial class DOD_FRAGMENT_LAB : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int DOD_FRAGMENT_LAB_ID { get; set; }
         [Column()] public string LAB_NAME { get; set; }
         [Column()] public int PATIENT_ID { get; set; }
@@ -579,6 +604,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.DOD_FRAGMENT")]
     public partial class DOD_FRAGMENT : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int DOD_FRAGMENT_ID { get; set; }
         [Column()] public int DOD_FRAGMENT_LAB_ID { get; set; }
         EntityRef<DOD_FRAGMENT_LAB> _DOD_FRAGMENT_LAB;
@@ -596,6 +622,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.DOD_FRAGMENT_DETAIL")]
     public partial class DOD_FRAGMENT_DETAIL : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int DOD_FRAGMENT_DETAIL_ID { get; set; }
         [Column()] public int DOD_FRAGMENT_ID { get; set; }
         [Column()] public int? STD_FRAGMENT_ANALYSIS_TYPE_ID { get; set; }
@@ -610,6 +637,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.DOD_FRAGMENT_RAW_DATA")]
     public partial class DOD_FRAGMENT_RAW_DATA : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int DOD_FRAGMENT_RAW_DATA_ID { get; set; }
         [Column()] public string SOURCE_LAB { get; set; }
         [Column()] public DateTime CREATED { get; set; }
@@ -618,6 +646,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.DoD_FRAGMENT_DATA_RECEIVELOG")]
     public partial class DoD_FRAGMENT_DATA_RECEIVELOG : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int DoD_FRAGMENT_DATA_RECEIVELOG_ID { get; set; }
         [Column()] public int DOD_FRAGMENT_RAW_DATA_ID { get; set; }
         [Column()] public DateTime? LAB_REPORT_DATE { get; set; }
@@ -631,12 +660,14 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.vwEFRPatientOEFOIFHealthFactors")]
     public partial class vwEFRPatientOEFOIFHealthFactor : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int PATIENT_ID { get; set; }
     }
 
     [Table(Name = "dbo.STD_ANALYTE_TEST_REFERENCE_RANGE")]
     public partial class STD_ANALYTE_TEST_REFERENCE_RANGE : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int ID { get; set; }
         [Column()] public int STD_TEST_NAME_ID { get; set; }
         [Column()] public int STD_ANALYTETYPE_ID { get; set; }
@@ -650,6 +681,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.USER_ROLE")]
     public partial class USER_ROLE : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int USER_ROLE_ID { get; set; }
         [Column()] public string USERNAME { get; set; }
         [Column()] public int STD_REGISTRY_ID { get; set; }
@@ -662,6 +694,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.USER_SESSION_LOG")]
     public partial class USER_SESSION_LOG : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int USER_SESSION_LOG_ID { get; set; }
         [Column()] public string USERNAME { get; set; }
         [Column()] public int STD_REGISTRY_ID { get; set; }
@@ -675,6 +708,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_INSTITUTION")]
     public partial class STD_INSTITUTION : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
         [Column()] public string STATIONNUMBER { get; set; }
@@ -697,9 +731,9 @@ namespace VeteransAffairs.Registries.Business
         [Column()] public string STREETPOSTALCODE { get; set; }
         [Column()] public int? STREETCOUNTY_ID { get; set; }
         [Column()] public int? STREETCOUNTRY_ID { get; set; }
-        EntityRef<STD_INSTITUTION> _STD_INSTITUTION_PARENT;
-        [Association(Name = "STD_INSTITUTION_STD_INSTITUTION_PARENT_ID", Storage = "_STD_INSTITUTION_PARENT", ThisKey = "PARENT_ID", OtherKey = "ID", IsForeignKey = true)]
-        public STD_INSTITUTION STD_INSTITUTION_PARENT { get { return _STD_INSTITUTION_PARENT.Entity; } set { _STD_INSTITUTION_PARENT.Entity = value; } }
+        EntityRef<STD_INSTITUTION_PARENT> _STD_INSTITUTION_PARENT;
+        [Association(Name = "STD_INSTITUTION_PARENT_STD_INSTITUTION_PARENT_ID", Storage = "_STD_INSTITUTION_PARENT", ThisKey = "PARENT_ID", OtherKey = "ID", IsForeignKey = true)]
+        public STD_INSTITUTION_PARENT STD_INSTITUTION_PARENT { get { return _STD_INSTITUTION_PARENT.Entity; } set { _STD_INSTITUTION_PARENT.Entity = value; } }
         EntityRef<STD_STATE> _STD_STATE;
         [Association(Name = "STD_STATE_STD_INSTITUTION_STD_STATE_ID", Storage = "_STD_STATE", ThisKey = "STD_STATE_ID", OtherKey = "ID", IsForeignKey = true)]
         public STD_STATE STD_STATE { get { return _STD_STATE.Entity; } set { _STD_STATE.Entity = value; } }
@@ -708,9 +742,19 @@ namespace VeteransAffairs.Registries.Business
         public STD_COUNTRY STD_COUNTRY { get { return _STD_COUNTRY.Entity; } set { _STD_COUNTRY.Entity = value; } }
     }
 
+    [Table(Name = "dbo.STD_INSTITUTION_PARENT")]
+    public partial class STD_INSTITUTION_PARENT : EntityBase
+    {
+        new void OnLoaded() { base.OnLoaded(); }
+        [Column(IsPrimaryKey = true)] public int ID { get; set; }
+        [Column()] public string NAME { get; set; }
+        [Column()] public string STATIONNUMBER { get; set; }
+    }
+
     [Table(Name = "dbo.STD_REFERRALSTS")]
     public partial class STD_REFERRALST : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -718,6 +762,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_REMINDERCLASS")]
     public partial class STD_REMINDERCLASS : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -725,6 +770,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_HEALTHFACTOR")]
     public partial class STD_HEALTHFACTOR : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
         [Column()] public string CODE { get; set; }
@@ -733,6 +779,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_WKFCASETYPE")]
     public partial class STD_WKFCASETYPE : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string CODE { get; set; }
         [Column(Name = "NAME")] public string Name { get; set; }
@@ -741,6 +788,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_WKFCASESTS")]
     public partial class STD_WKFCASEST : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -748,6 +796,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_WKFACTIVITYTYPE")]
     public partial class STD_WKFACTIVITYTYPE : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -755,6 +804,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_WKFACTIVITYSTS")]
     public partial class STD_WKFACTIVITYST : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -762,6 +812,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_SHIPMENTSTS")]
     public partial class STD_SHIPMENTST : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -769,6 +820,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_COMBATLOCATION")]
     public partial class STD_COMBATLOCATION : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -776,6 +828,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_GENDER")]
     public partial class STD_GENDER : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -783,6 +836,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_MARITALSTATUS")]
     public partial class STD_MARITALSTATUS : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -790,6 +844,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_RACE")]
     public partial class STD_RACE : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -797,6 +852,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_ETHNICITY")]
     public partial class STD_ETHNICITY : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -804,6 +860,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_SERVICEBRANCH")]
     public partial class STD_SERVICEBRANCH : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -811,6 +868,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_REGISTRY")]
     public partial class STD_REGISTRY : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string CODE { get; set; }
         [Column()] public string NAME { get; set; }
@@ -819,6 +877,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_ADDRESSTYPE")]
     public partial class STD_ADDRESSTYPE : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -826,6 +885,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_STATE")]
     public partial class STD_STATE : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
         [Column()] public string POSTALNAME { get; set; }
@@ -834,6 +894,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_COUNTRY")]
     public partial class STD_COUNTRY : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
         [Column()] public string SHORTNAME { get; set; }
@@ -842,6 +903,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_COUNTY")]
     public partial class STD_COUNTY : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -849,6 +911,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_ANALYSISMETHOD")]
     public partial class STD_ANALYSISMETHOD : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
         [Column()] public string CODE { get; set; }
@@ -857,6 +920,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_ANALYTETYPE")]
     public partial class STD_ANALYTETYPE : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -864,6 +928,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_FRAGMENT_ANALYSIS_TYPE")]
     public partial class STD_FRAGMENT_ANALYSIS_TYPE : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -871,6 +936,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_TEST_NAME")]
     public partial class STD_TEST_NAME : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }
@@ -878,6 +944,7 @@ namespace VeteransAffairs.Registries.Business
     [Table(Name = "dbo.STD_UNITS")]
     public partial class STD_UNIT : EntityBase
     {
+        new void OnLoaded() { base.OnLoaded(); }
         [Column(IsPrimaryKey = true)] public int ID { get; set; }
         [Column()] public string NAME { get; set; }
     }

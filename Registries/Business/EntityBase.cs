@@ -37,8 +37,9 @@ namespace VeteransAffairs.Registries.Business
 
         public bool IsChangeTrackingRoot { get; private set; }
 
-        // LINQ to SQL calls a method of this name on every entity it materialises.
-        void OnLoaded()
+        // LINQ to SQL calls OnLoaded on every entity it materialises, but finds it only on the entity's
+        // own class: each class in Entities.cs declares one that hands on to this.
+        protected void OnLoaded()
         {
             _original = CopyColumns();
         }
@@ -93,6 +94,7 @@ namespace VeteransAffairs.Registries.Business
             var graph = Graph(cascade).ToList();
             foreach (EntityBase entity in graph.Where(e => e.EntityState != EntityState.Added))
             {
+                entity.DropChangedParents();
                 ITable table = context.GetTable(TableType(entity));
                 table.Attach(entity, entity._original ?? entity.CopyColumns());
                 if (entity.EntityState == EntityState.Deleted)
@@ -102,6 +104,24 @@ namespace VeteransAffairs.Registries.Business
             {
                 LinkToParents(entity, graph);
                 context.GetTable(TableType(entity)).InsertOnSubmit(entity);
+            }
+        }
+
+        // A foreign key the caller changed since loading wins over the parent loaded with the old key:
+        // that parent is unloaded, else LINQ to SQL copies its key back into the foreign key on submit.
+        void DropChangedParents()
+        {
+            foreach (MetaAssociation association in MetaOf(this).Associations.Where(a => a.IsForeignKey && IsLoaded(a, this)))
+            {
+                object parent = association.ThisMember.MemberAccessor.GetBoxedValue(this);
+                var key = association.ThisKey.Select(k => k.MemberAccessor.GetBoxedValue(this)).ToList();
+                if (parent != null && _original != null
+                    && !key.SequenceEqual(association.ThisKey.Select(k => k.MemberAccessor.GetBoxedValue(_original)))
+                    && !key.SequenceEqual(association.OtherKey.Select(k => k.MemberAccessor.GetBoxedValue(parent))))
+                {
+                    var field = (System.Reflection.FieldInfo)association.ThisMember.StorageMember;
+                    field.SetValue(this, Activator.CreateInstance(field.FieldType));
+                }
             }
         }
 
