@@ -41,5 +41,11 @@ launch() { # name, ready text, command...
 }
 launch sqlserver "listening" dotnet build/SqlServer/SqlServer.dll "$sql_port" "Host=127.0.0.1;Username=efr;Password=efr;Database=$db"
 launch imaging "listening" dotnet build/VistaImaging/VistaImaging.dll "$imaging_port" "$1/imaging/studies.csv"
-launch xsp4 "Listening on" xsp4 --root src --address 127.0.0.1 --port "$web_port" --nonstop
+# Debian's xsp4 4.2 names Mono.Security TLS classes that Mono 6.8 dropped and does not load: run a
+# copy of it pointed at the stand-ins in stubs/Xsp4 (HTTP only); MONO_PATH lets the web app domain
+# find the copy, --applications maps / to src/ (else xsp4 maps it to the working folder).
+dotnet build stubs/Xsp4/Xsp4.csproj -o "$run/xsp4" -v q -nologo >> "$run/build.log"
+mono "$run/xsp4/Xsp4Tls.exe" /usr/lib/mono/4.5/xsp4.exe "$run/xsp4/xsp4.exe"
+launch xsp4 "Listening on" env MONO_PATH="$run/xsp4" mono "$run/xsp4/xsp4.exe" --root src --applications /:src \
+  --address 127.0.0.1 --port "$web_port" --nonstop
 echo "started: SQL Server stand-in 127.0.0.1:$sql_port, imaging stand-in http://127.0.0.1:$imaging_port/, web http://127.0.0.1:$web_port/"

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="ReferenceRangeTestUnits.asmx.cs" Class="ReferenceRangeTestUnits" %>
