@@ -10,6 +10,10 @@ JOIN "dbo"."REFERRAL_DETAIL" d ON d."REFERRAL_ID" = r."REFERRAL_ID"
 JOIN "dbo"."STD_HEALTHFACTOR" h ON h."ID" = d."STD_HEALTHFACTOR_ID"
 WHERE r."STD_REGISTRY_ID" = 1 AND h."CODE" IN ('OEF', 'OIF');
 
+-- The parent facility of a facility, as its own entity type (a facility cannot load itself).
+CREATE VIEW "dbo"."STD_INSTITUTION_PARENT" AS
+SELECT "ID", "NAME", "STATIONNUMBER" FROM "dbo"."STD_INSTITUTION";
+
 -- The database's clock, to the second.
 CREATE FUNCTION "dbo"."GetSystemDate"() RETURNS timestamp
 LANGUAGE sql STABLE AS $$ SELECT date_trunc('second', localtimestamp) $$;

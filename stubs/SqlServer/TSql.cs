@@ -247,6 +247,7 @@ static class TSql
         {
             var sb = new StringBuilder();
             string limit = null;
+            bool order = false, directed = false;   // in ORDER BY; the item has ASC/DESC (nulls sort low, as in T-SQL)
             for (int i = from; i < to; i++)
             {
                 var k = t[i];
@@ -255,6 +256,7 @@ static class TSql
                 {
                     case TK.Ident: Out(Quote(k.V)); break;
                     case TK.Str: Out("'" + k.V.Replace("'", "''") + "'"); break;
+                    case TK.Comma when order: if (!directed) sb.Append(" NULLS FIRST"); directed = false; Out(k.V); break;
                     case TK.Num: case TK.Comma: case TK.Dot: case TK.Semi: Out(k.V); break;
                     case TK.Op: Out(k.V == "!=" ? "<>" : k.V); break;
                     case TK.Param: Out(P(k.V)); break;
@@ -304,6 +306,8 @@ static class TSql
                             if (outer) Out("ON TRUE");
                             i = end - 1;
                         }
+                        else if (k.Is("BY") && i > from && t[i - 1].Is("ORDER")) { Out("BY"); order = true; }
+                        else if (order && (k.Is("ASC") || k.Is("DESC"))) { Out(k.Is("ASC") ? "ASC NULLS FIRST" : "DESC NULLS LAST"); directed = true; }
                         else if (k.Is("LIKE")) Out("ILIKE");
                         else if (k.V == "@@ROWCOUNT" || k.V == "@@IDENTITY") Out(P(k.V));
                         else if (k.Is("CURRENT_TIMESTAMP")) Out("date_trunc('second', LOCALTIMESTAMP)");
@@ -312,6 +316,7 @@ static class TSql
                         break;
                 }
             }
+            if (order && !directed) sb.Append(" NULLS FIRST");
             if (limit != null) sb.Append(" LIMIT ").Append(limit);
             return sb.ToString();
         }
