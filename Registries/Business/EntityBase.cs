@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using System.Linq;
-using System.Runtime.Serialization;
 
 namespace VeteransAffairs.Registries.Business
 {
@@ -25,7 +24,6 @@ namespace VeteransAffairs.Registries.Business
     /// SQL loads it, or when it is made a change-tracking root) and its intended state; a new
     /// context then attaches, inserts or deletes the whole loaded graph from those.
     /// </summary>
-    [DataContract]
     public abstract class EntityBase
     {
         internal static readonly MappingSource Mapping = new AttributeMappingSource();

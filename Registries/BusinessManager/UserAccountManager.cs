@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Configuration;
 using System.Linq;
 using System.Security.Principal;
 using VeteransAffairs.Registries.Business;
