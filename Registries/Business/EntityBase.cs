@@ -98,11 +98,10 @@ namespace VeteransAffairs.Registries.Business
                 if (entity.EntityState == EntityState.Deleted)
                     table.DeleteOnSubmit(entity);
             }
+            // A new child already refers to the parent that holds it (the collections set it on Add),
+            // so LINQ to SQL copies the parent's generated key into the child's foreign key.
             foreach (EntityBase entity in graph.Where(e => e.EntityState == EntityState.Added))
-            {
-                LinkToParents(entity, graph);
                 context.GetTable(TableType(entity)).InsertOnSubmit(entity);
-            }
         }
 
         // A foreign key the caller changed since loading wins over the parent loaded with the old key:
@@ -169,16 +168,6 @@ namespace VeteransAffairs.Registries.Business
         static bool IsLoaded(MetaAssociation association, object entity)
         {
             return association.ThisMember.StorageAccessor.HasValue(entity);
-        }
-
-        // A new child keeps a reference to the new parent that holds it, so LINQ to SQL copies the
-        // parent's generated key into the child's foreign key.
-        static void LinkToParents(EntityBase entity, List<EntityBase> graph)
-        {
-            foreach (EntityBase parent in graph)
-                foreach (MetaAssociation association in MetaOf(parent).Associations.Where(a => a.IsMany && a.OtherMember != null))
-                    if (Loaded(association, parent).Contains(entity))
-                        SetMember(association.OtherMember, entity, parent);
         }
 
         static void SetMember(MetaDataMember member, object entity, object value)

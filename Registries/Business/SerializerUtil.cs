@@ -23,13 +23,8 @@ namespace VeteransAffairs.Registries.Business
                 object set = association.ThisMember.MemberAccessor.GetBoxedValue(copy);
                 foreach (EntityBase child in EntityBase.Loaded(association, entity))
                 {
-                    EntityBase childCopy = Copy(child);
-                    set.GetType().GetMethod("Add").Invoke(set, new object[] { childCopy });
-                    if (association.OtherMember != null)
-                    {
-                        object target = childCopy;
-                        association.OtherMember.MemberAccessor.SetBoxedValue(ref target, copy);
-                    }
+                    // Adding to the copied collection points the child copy at its copied parent.
+                    set.GetType().GetMethod("Add").Invoke(set, new object[] { Copy(child) });
                 }
             }
             return copy;
