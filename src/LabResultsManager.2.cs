@@ -77,14 +77,11 @@ namespace EFR_Lib
         }
 
         /// <summary>
-        /// Fragments of an activity with their analyses; deferred loading is off, so only these
-        /// relations can be read after the context is disposed.
+        /// The fragment list reads only the fragments' own columns, so no relation is loaded and
+        /// deferred loading is off.
         /// </summary>
         private void SetLoadwithForLabResults(RegistriesDataAccess db)
         {
-            DataLoadOptions dlo = new DataLoadOptions();
-            dlo.LoadWith<FRAGMENT_ANALYSI>(e => e.ANALYSIS_DETAILs);
-            db.LoadOptions = dlo;
             db.DeferredLoadingEnabled = false;
         }
 
@@ -149,14 +146,7 @@ namespace EFR_Lib
         /// </summary>
         private void CreateHistoryLogEntry(string field, ModifiedMemberInfo info, RegistriesLinqDataContext context, int id, string action)
         {
-            var change = new LABRESULT_CHANGE_TRACKING();
-            change.SetAsChangeTrackingRoot();
-            change.WKF_CASE_ID = id;
-            change.CHANGE_DATE = context.GetSystemDate();
-            change.CHANGE_FIELD = field;
-            change.CHANGE_DESCRIPTION = "'" + FormatHistoryValue(info.OriginalValue) + "' was changed to '" + FormatHistoryValue(info.CurrentValue) + "'";
-            change.SetAsInsertOnSubmit();
-            new LabResultsTrackingManager().Update(change);
+            CreateHistoryLogEntry(field, context, id, "'" + FormatHistoryValue(info.OriginalValue) + "' was changed to '" + FormatHistoryValue(info.CurrentValue) + "'");
         }
 
         /// <summary>
@@ -164,12 +154,18 @@ namespace EFR_Lib
         /// </summary>
         private void CreateHistoryLogEntry(string field, RegistriesLinqDataContext context, ANALYSIS_DETAIL details, int id, string action, ModifiedMemberInfo info)
         {
+            CreateHistoryLogEntry(field, context, id, "Analyte \"" + details.ANALYTE_NAME + "\" " + (action == "deleteAnalyte" ? "deleted." : "added."));
+        }
+
+        /// <summary>Saves one change-tracking entry of the case through LabResultsTrackingManager.</summary>
+        private void CreateHistoryLogEntry(string field, RegistriesLinqDataContext context, int id, string description)
+        {
             var change = new LABRESULT_CHANGE_TRACKING();
             change.SetAsChangeTrackingRoot();
             change.WKF_CASE_ID = id;
             change.CHANGE_DATE = context.GetSystemDate();
             change.CHANGE_FIELD = field;
-            change.CHANGE_DESCRIPTION = "Analyte \"" + details.ANALYTE_NAME + "\" " + (action == "deleteAnalyte" ? "deleted." : "added.");
+            change.CHANGE_DESCRIPTION = description;
             change.SetAsInsertOnSubmit();
             new LabResultsTrackingManager().Update(change);
         }
