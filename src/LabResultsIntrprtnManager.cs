@@ -263,14 +263,13 @@ namespace EFR_Lib
             using (RegistriesDataAccess db = (_db = GetDataContext()))
             {
                 SetLoadwithForLabResults(_db);
-               // Sort, Skip and Take run in the database on the filtered query, and Distinct is
-               // applied to that page, so a page can hold fewer than maxRows rows. ToList runs the
-               // query while the context is still open, because the projection afterwards reads
+               // Distinct, the sort, Skip and Take run in the database on the filtered query; Distinct
+               // comes before the sort, since one after the page would drop its order. ToList runs
+               // the query while the context is still open, because the projection afterwards reads
                // loaded associations with deferred loading switched off.
-               return SelectByStatusLinqFilter(searchValue, status).OrderBy(sort)
+               return SelectByStatusLinqFilter(searchValue, status).Distinct().OrderBy(sort)
                     .Skip(startRow)
                     .Take(maxRows)
-                    .Distinct()
                     .ToList()
                     .Select(t => new LabResultInterpetation
                     {

@@ -11,13 +11,13 @@ namespace EFR_Lib.Tests
     public class InterpretationSurveyTests : RegistryTest
     {
         // J11: the interpretation grid lists accepted results waiting for review whose case has an
-        // approved interpretation, sorted and paged.
+        // approved interpretation, sorted (by default newest case first) and paged.
         [Fact]
         public void InterpretationActivities_WaitingForReview()
         {
             var manager = new LabResultsIntrprtnManager();
             var rows = manager.GetInterpretationActivities("Hqint", WorkflowCaseActivityStatus.WAITING_FOR_REVIEW, null, 10, 0).ToList();
-            Assert.Equal(new[] { 2050, 2060 }, rows.Select(r => r.ActivityId).OrderBy(i => i));
+            Assert.Equal(new[] { 2060, 2050 }, rows.Select(r => r.ActivityId));
             var bio = rows.Single(r => r.ActivityId == 2050);
             Assert.Equal(new object[] { 2050, "Hqintbio, Ned", 3, "Biochemical Pathology", "H53", new DateTime(2024, 2, 1) },
                 new object[] { bio.CaseId, bio.PatientName, bio.CaseTypeId, bio.CaseType, bio.StationNumber, bio.AcceptedDate });

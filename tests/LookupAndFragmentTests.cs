@@ -104,7 +104,7 @@ namespace EFR_Lib.Tests
             Assert.Null(mgr.GetFragmentAnalyteById(0));
         }
 
-        // J7: a lab, a fragment and an analyte loaded earlier are saved and read back.
+        // J7: a lab, a fragment and analytes loaded earlier (one of no analysis type) are saved and read back.
         [Fact]
         public void Fragment_Updates()
         {
@@ -118,11 +118,15 @@ namespace EFR_Lib.Tests
             DOD_FRAGMENT_DETAIL analyte = mgr.GetFragmentAnalyteById(1003);
             analyte.STD_FRAGMENT_ANALYSIS_TYPE_ID = 2;
             mgr.Update(analyte);
+            analyte = mgr.GetFragmentAnalyteById(1004);
+            analyte.STD_FRAGMENT_ANALYSIS_TYPE_ID = 2;
+            mgr.Update(analyte);
 
             var back = new DoDFragmentManager();
             Assert.Equal("H4 Lab Gamma II", back.GetDoDFragmentLabById(1003).LAB_NAME);
             Assert.Equal(new[] { 1003 }, back.SelectFragmentsByLabId(1004).Select(f => f.DOD_FRAGMENT_ID));
             Assert.Equal("Non-Metal", back.GetFragmentAnalyteById(1003).STD_FRAGMENT_ANALYSIS_TYPE.NAME);
+            Assert.Equal("Non-Metal", back.GetFragmentAnalyteById(1004).STD_FRAGMENT_ANALYSIS_TYPE.NAME);
         }
     }
 }

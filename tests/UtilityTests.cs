@@ -223,16 +223,20 @@ namespace EFR_Lib.Tests
             return new Study { studyType = type, studyDescription = description };
         }
 
-        // J17: valid JSON is read into studies; fields the type lacks are allowed.
+        // J17: valid JSON is read into studies; fields the type lacks are allowed, and null where
+        // the field's type allows it.
         [Fact]
         public void DeserializeAndValidateStudies()
         {
             var response = JsonSchemaValidator.DeserializeAndValidate<StudyQueryResponse>(
-                "{\"studies\":[{\"studyId\":\"s1\",\"imageCount\":3,\"isSensitive\":false,\"studyType\":\"IMAGE\",\"studyDate\":\"2020-01-02T03:04:05\",\"extra\":1}]}");
+                "{\"studies\":[{\"studyId\":\"s1\",\"patientICN\":\"1V1\",\"imageCount\":3,\"isSensitive\":false,\"studyClass\":null,\"studyType\":\"IMAGE\","
+                + "\"studyDescription\":\"d\",\"procedureDescription\":null,\"specialtyDescription\":null,\"detailsUrl\":null,\"reportUrl\":null,\"manageUrl\":null,"
+                + "\"viewerUrl\":null,\"thumbnailUrl\":null,\"studyDate\":\"2020-01-02T03:04:05\",\"acquisitionDate\":null,\"extra\":1}]}");
             var study = Assert.Single(response.studies);
             Assert.Equal("s1", study.studyId);
             Assert.Equal(3, study.imageCount);
             Assert.Equal("2020-01-02T03:04:05", study.studyDate);
+            Assert.Null(JsonSchemaValidator.DeserializeAndValidate<StudyQueryResponse>("{\"studies\":null}").studies);
         }
 
         // J17: JSON that the serializer can read but that breaks the schema is refused, the
@@ -245,6 +249,14 @@ namespace EFR_Lib.Tests
             Assert.StartsWith("JsonSchemaValidator: Invalid Json Response: ", error.Message);
             Assert.Contains("studies[0].studyId", error.Message);
             Assert.Contains("studies[0].imageCount", error.Message);
+
+            // Every property is required.
+            error = Assert.Throws<Exception>(() => JsonSchemaValidator.DeserializeAndValidate<StudyQueryResponse>(
+                "{\"studies\":[{\"studyId\":\"Q-5\",\"imageCount\":3,\"isSensitive\":false,\"studyType\":\"IMAGE\"}]}"));
+            Assert.StartsWith("JsonSchemaValidator: Invalid Json Response: ", error.Message);
+            Assert.Contains("studyDate", error.Message);
+            error = Assert.Throws<Exception>(() => JsonSchemaValidator.DeserializeAndValidate<StudyQueryResponse>("{}"));
+            Assert.Contains("studies", error.Message);
         }
 
         // J17: only the study query answer is a supported type.

@@ -104,17 +104,18 @@ namespace VeteransAffairs.Registries.Business
                 context.GetTable(TableType(entity)).InsertOnSubmit(entity);
         }
 
-        // A foreign key the caller changed since loading wins over the parent loaded with the old key:
-        // that parent is unloaded, else LINQ to SQL copies its key back into the foreign key on submit.
+        // A foreign key the caller changed since loading wins over the parent (or empty relation) loaded
+        // with the old key: that relation is unloaded, else LINQ to SQL copies its key back into the
+        // foreign key on submit, or refuses the key beside an empty relation.
         void DropChangedParents()
         {
             foreach (MetaAssociation association in MetaOf(this).Associations.Where(a => a.IsForeignKey && IsLoaded(a, this)))
             {
                 object parent = association.ThisMember.MemberAccessor.GetBoxedValue(this);
                 var key = association.ThisKey.Select(k => k.MemberAccessor.GetBoxedValue(this)).ToList();
-                if (parent != null && _original != null
+                if (_original != null
                     && !key.SequenceEqual(association.ThisKey.Select(k => k.MemberAccessor.GetBoxedValue(_original)))
-                    && !key.SequenceEqual(association.OtherKey.Select(k => k.MemberAccessor.GetBoxedValue(parent))))
+                    && (parent == null || !key.SequenceEqual(association.OtherKey.Select(k => k.MemberAccessor.GetBoxedValue(parent)))))
                 {
                     var field = (System.Reflection.FieldInfo)association.ThisMember.StorageMember;
                     field.SetValue(this, Activator.CreateInstance(field.FieldType));
