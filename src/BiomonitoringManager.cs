@@ -16,8 +16,7 @@ namespace EFR_Lib
         #endregion
         #region ---------- Public Functions ----------
         /// <summary>
-        /// Throws if no referral has this id, since FirstOrDefault yields null before
-        /// REFERRAL_DETAILs is read.
+        /// Empty if no referral has this id.
         /// </summary>
         public IEnumerable<string> GetReferralIndicators(int referralId)
         {
@@ -31,7 +30,7 @@ namespace EFR_Lib
                 _db.LoadOptions = options;
                 _db.ObjectTrackingEnabled = false;
                 // The sequence is lazy; it is enumerated by the caller after the using block ends.
-                return _db.REFERRALs.Where(t => t.REFERRAL_ID == referralId).FirstOrDefault().REFERRAL_DETAILs.Select(t => t.STD_HEALTHFACTOR.CODE);
+                return _db.REFERRALs.Where(t => t.REFERRAL_ID == referralId).FirstOrDefault()?.REFERRAL_DETAILs.Select(t => t.STD_HEALTHFACTOR.CODE) ?? Enumerable.Empty<string>();
             }
         }
         #endregion

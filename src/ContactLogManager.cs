@@ -304,8 +304,9 @@ namespace EFR_Lib
                 catch (System.Data.Linq.ChangeConflictException)
                 {
                     // KeepChanges keeps this caller's values and refreshes the other members from
-                    // the database. The status is reported as Saved on both paths.
+                    // the database; the changes are then submitted again.
                     _db.ChangeConflicts.ResolveAll(System.Data.Linq.RefreshMode.KeepChanges);
+                    _db.SubmitChanges(System.Data.Linq.ConflictMode.ContinueOnConflict);
 
                     e.SavedItemId = contact.CONTACT_LOG_ID;
                     e.SaveStatusArg = SaveStatus.Saved;

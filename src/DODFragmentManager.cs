@@ -17,9 +17,9 @@ namespace EFR_Lib
     {
         #region private variables
         /// <summary>
-        /// The count fields hold the size of the last list each select returned and are read back
-        /// by the matching Count methods, so a Count call is only meaningful after its select on
-        /// the same instance.
+        /// The count fields hold the size of the last list each select returned (for the paged
+        /// details, of all their pages) and are read back by the matching Count methods, so a Count
+        /// call is only meaningful after its select on the same instance.
         /// </summary>
         private int _selectFragmentsByPatientIdCount;
         private int _selectDoDFragmentDetailsCount;
@@ -407,9 +407,9 @@ namespace EFR_Lib
                     .Skip(startRow)
                     .Take(maxRows)
                     .ToList();
-                // The stored count is the size of this page, not the total number of matching
-                // details.
-                _selectDoDFragmentDetailsCount = dodFragmentDetails.Count();
+                // The stored count is the total number of matching details, not the size of this
+                // page.
+                _selectDoDFragmentDetailsCount = SelectDoDFragmentDetailsLinqFilter(dodFragmentId).Count();
             }
 
             return dodFragmentDetails;
@@ -504,9 +504,10 @@ namespace EFR_Lib
                 }
                 catch (ChangeConflictException)
                 {
-                    // On conflict the caller's values are kept over the database values, but they
-                    // are not submitted again in this call.
+                    // On conflict the caller's values are kept over the database values and
+                    // submitted again.
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                 }
             }
 
@@ -534,6 +535,7 @@ namespace EFR_Lib
                 catch (ChangeConflictException)
                 {
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                 }
             }
 
@@ -560,6 +562,7 @@ namespace EFR_Lib
                 catch (ChangeConflictException)
                 {
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                 }
             }
 

@@ -202,8 +202,9 @@ namespace EFR_Lib
                 }
                 catch (ChangeConflictException)
                 {
-                    // Resolve changes
+                    // Resolve changes and submit them again
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                     retVal = boSaveSuccessEvent.SavedItemId = patient.PATIENT_ID;
                     boSaveSuccessEvent.SaveStatusArg = SaveStatus.Success;
                 }

@@ -85,8 +85,7 @@ namespace EFR_Lib
 
                 Logging.WriteLog(userId, "HttpWebRequestExtensions.TryGetResponse", reason, msg, ex);
 
-                // Rethrowing this way resets the exception's stack trace to this line.
-                throw ex;
+                throw;
             }
         }
     }

@@ -7,6 +7,7 @@ namespace EFR_Lib
         private const string STUDY_TYPE_IMAGE = "IMAGE";
 
         private readonly Study[] _studies;
+        private Study[] _encodedImageStudies;
 
         public ImageStudies(Study[] studies)
         {
@@ -15,12 +16,13 @@ namespace EFR_Lib
 
         /// <summary>
         /// Keeps only studies whose type is IMAGE in any letter case and encodes their JSON strings
-        /// in place on each read, so calling twice encodes the same objects twice.
+        /// in place on the first read; later reads return the same encoded studies.
         /// </summary>
         public Study[] EncodedImageStudies
         {
             get
             {
+                if (_encodedImageStudies != null) return _encodedImageStudies;
                 if (_studies != null && _studies.Any())
                 {
                     // A study with a null studyType throws here rather than being skipped.
@@ -33,7 +35,7 @@ namespace EFR_Lib
                         }
                     }
 
-                    return imageStudies.ToArray();
+                    return _encodedImageStudies = imageStudies.ToArray();
                 }
 
                 // Null, not an empty array, when there are no studies at all; with studies but

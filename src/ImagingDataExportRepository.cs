@@ -179,8 +179,14 @@ namespace EFR_Lib
 
                 if (r.Field<int>("PATIENT_IMAGE_ID") == patientImageId)
                 {
-                    // A body part not in the reference list has no column and the indexer throws.
+                    // A body part not in the reference list (added since the list was loaded) gets
+                    // its column here.
                     var columnName = image + "_" + r.Field<string>("BODY_PART_IMAGED");
+
+                    if (!resultTable.Columns.Contains(columnName))
+                    {
+                        resultTable.Columns.Add(columnName, typeof(string));
+                    }
 
                     resultRow[columnName] = "1";
                 }
@@ -208,8 +214,14 @@ namespace EFR_Lib
 
                 if (r.Field<int>("PATIENT_IMAGE_ID") == patientImageId)
                 {
-                    // A reason not in the reference list has no column and the indexer throws.
+                    // A reason not in the reference list (added since the list was loaded) gets
+                    // its column here.
                     var columnName = image + "_" + r.Field<string>("IMAGE_REASON");
+
+                    if (!resultTable.Columns.Contains(columnName))
+                    {
+                        resultTable.Columns.Add(columnName, typeof(string));
+                    }
 
                     resultRow[columnName] = "1";
                 }

@@ -73,6 +73,7 @@ namespace EFR_Lib
 			var dlo = new DataLoadOptions();
 			dlo.LoadWith<EFR_REFERRAL>(e => e.PATIENT);
 			dlo.LoadWith<EFR_REFERRAL>(e => e.CONTACT_LOGs);
+			db.LoadOptions = dlo;
 		}
 		#endregion
 
@@ -436,9 +437,10 @@ namespace EFR_Lib
                 catch (ChangeConflictException)
                 {
                     // KeepChanges keeps this caller's values and takes database values only for
-                    // members it did not change. The changes are not submitted again, and the save
+                    // members it did not change. The changes are submitted again, and the save
                     // event is not raised.
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                 }
 
             }

@@ -187,9 +187,9 @@ namespace EFR_Lib
                 // Deferred loading is off, so patient, demographics and gender must be
                 // eager-loaded here or they stay empty after the context closes.
                 SetLoadWithPatient(_db);
-                // If no activity has this id, FirstOrDefault returns null and the next line throws
-                // NullReferenceException.
+                // If no activity has this id, there is no patient and null is returned.
                 WKF_CASE_ACTIVITY activityPatient = _db.WKF_CASE_ACTIVITies.Where(acts => acts.WKF_CASE_ACTIVITY_ID == id).FirstOrDefault();
+                if (activityPatient == null) return null;
                 
                 //set them to defaults
                 QuestionnairePatient p = new QuestionnairePatient();
@@ -304,9 +304,10 @@ namespace EFR_Lib
                 }
                 catch (ChangeConflictException)
                 {
-                    // Conflicts are resolved by keeping this caller's changes, but they are not
-                    // submitted again, so the method returns the entity either way.
+                    // Conflicts are resolved by keeping this caller's changes, which are then
+                    // submitted again.
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                 }
             }
             return caseActivity;

@@ -12,9 +12,7 @@ namespace EFR_Lib
         static WebRequestor()
         {
             ServicePointManager.SecurityProtocol = 
-                SecurityProtocolType.Ssl3
-                | SecurityProtocolType.Tls
-                | SecurityProtocolType.Tls11
+                SecurityProtocolType.Tls11
                 | SecurityProtocolType.Tls12;
         }
 

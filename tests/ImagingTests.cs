@@ -186,5 +186,29 @@ namespace EFR_Lib.Tests
             var row = export.Rows.Cast<DataRow>().Single(r => r["PATIENT_ICN"] as string == Icn(patientId));
             Assert.Equal(expected, Value(row, column));
         }
+
+        // J14: a body part and a reason added to the reference lists after the export loaded them get
+        // their own columns.
+        [Fact]
+        public void ImagingExportTakesReferenceRowsAddedSinceLoading()
+        {
+            var manager = new PatientImagingDataExportManager();
+            manager.GetImagingDataExport();
+            using (var conn = new SqlConnection(ConfigurationManager.ConnectionStrings["RegistryConnectionString"].ConnectionString))
+            using (var command = new SqlCommand(
+                "INSERT INTO EFR.STD_IMAGE_BODY_PART (ID, NAME, DESCRIPTION_TEXT) VALUES (900, @part, @part); " +
+                "INSERT INTO EFR.STD_IMAGE_REASON (ID, NAME, DESCRIPTION_TEXT) VALUES (900, @reason, @reason); " +
+                "INSERT INTO EFR.PATIENT_IMAGE_REVIEW_BODY_PART (PATIENT_IMAGE_REVIEW_ID, STD_IMAGE_BODY_PART_ID) VALUES (3044, 900); " +
+                "INSERT INTO EFR.PATIENT_IMAGE_REVIEW_REASON (PATIENT_IMAGE_REVIEW_ID, STD_IMAGE_REASON_ID) VALUES (3044, 900)", conn))
+            {
+                command.Parameters.AddWithValue("@part", "Tail");
+                command.Parameters.AddWithValue("@reason", "Late Reason");
+                conn.Open();
+                command.ExecuteNonQuery();
+            }
+
+            var row = manager.GetImagingDataExport().Rows.Cast<DataRow>().Single(r => r["PATIENT_ICN"] as string == Icn(3041));
+            Assert.Equal(new[] { "1", "1", "1" }, new[] { Value(row, "IMG_1_Pelvis"), Value(row, "IMG_1_Tail"), Value(row, "IMG_1_Late Reason") });
+        }
     }
 }

@@ -34,7 +34,7 @@ namespace EFR_Lib.Tests
             Assert.Throws<NullReferenceException>(() => mgr.GetCountyByID(0));
         }
 
-        // J6: a reminder class by id (null when unknown); a referral's health factor codes.
+        // J6: a reminder class by id (null when unknown); a referral's health factor codes (none when unknown).
         [Fact]
         public void Reminder_And_ReferralIndicators()
         {
@@ -43,7 +43,7 @@ namespace EFR_Lib.Tests
             var mgr = new BiomonitoringManager();
             Assert.Equal(new[] { "FRAG", "OEF" }, mgr.GetReferralIndicators(1001).OrderBy(c => c));
             Assert.Empty(mgr.GetReferralIndicators(1002));
-            Assert.Throws<NullReferenceException>(() => mgr.GetReferralIndicators(0));
+            Assert.Empty(mgr.GetReferralIndicators(0));
         }
 
         // J7: receive-log rows match the SSN with or without spaces and dashes.
@@ -94,7 +94,7 @@ namespace EFR_Lib.Tests
             Assert.Equal(new[] { 1002, 1001 }, mgr.SelectDoDFragmentDetails(1001, null, 0, 0).Select(d => d.DOD_FRAGMENT_DETAIL_ID));
             Assert.Equal(2, mgr.SelectDoDFragmentDetailsCount(0));
             Assert.Equal(new[] { 1002 }, mgr.SelectDoDFragmentDetails(1001, "DOD_FRAGMENT_DETAIL_ID", 1, 1).Select(d => d.DOD_FRAGMENT_DETAIL_ID));
-            Assert.Equal(1, mgr.SelectDoDFragmentDetailsCount(1001));
+            Assert.Equal(2, mgr.SelectDoDFragmentDetailsCount(1001));
 
             Assert.Equal(2, mgr.GetDoDFragmentLabById(1001).DOD_FRAGMENTs.Single(f => f.DOD_FRAGMENT_ID == 1001).DOD_FRAGMENT_DETAILs.Count);
             Assert.Equal(2, mgr.GetDoDFragmentById(1001).DOD_FRAGMENT_DETAILs.Count);
@@ -104,11 +104,14 @@ namespace EFR_Lib.Tests
             Assert.Null(mgr.GetFragmentAnalyteById(0));
         }
 
-        // J7: a lab, a fragment and analytes loaded earlier (one of no analysis type) are saved and read back.
+        // J7: a lab, a fragment and analytes loaded earlier (one of no analysis type) are saved and read
+        // back; copies loaded before those saves are saved over them.
         [Fact]
         public void Fragment_Updates()
         {
             var mgr = new DoDFragmentManager();
+            DOD_FRAGMENT_LAB staleLab = mgr.GetDoDFragmentLabById(1003);
+            DOD_FRAGMENT_DETAIL staleAnalyte = mgr.GetFragmentAnalyteById(1003);
             DOD_FRAGMENT_LAB lab = mgr.GetDoDFragmentLabById(1003);
             lab.LAB_NAME = "H4 Lab Gamma II";
             mgr.Update(lab);
@@ -127,6 +130,12 @@ namespace EFR_Lib.Tests
             Assert.Equal(new[] { 1003 }, back.SelectFragmentsByLabId(1004).Select(f => f.DOD_FRAGMENT_ID));
             Assert.Equal("Non-Metal", back.GetFragmentAnalyteById(1003).STD_FRAGMENT_ANALYSIS_TYPE.NAME);
             Assert.Equal("Non-Metal", back.GetFragmentAnalyteById(1004).STD_FRAGMENT_ANALYSIS_TYPE.NAME);
+            staleLab.LAB_NAME = "H4 Lab Gamma III";
+            mgr.Update(staleLab);
+            staleAnalyte.STD_FRAGMENT_ANALYSIS_TYPE_ID = null;
+            mgr.Update(staleAnalyte);
+            Assert.Equal("H4 Lab Gamma III", back.GetDoDFragmentLabById(1003).LAB_NAME);
+            Assert.Null(back.GetFragmentAnalyteById(1003).STD_FRAGMENT_ANALYSIS_TYPE_ID);
         }
     }
 }

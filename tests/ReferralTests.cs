@@ -103,11 +103,13 @@ namespace EFR_Lib.Tests
             Assert.Equal(expected, new ReferralManager().GetPatient(referralId, patientId)?.PATIENT_ID);
         }
 
-        // J1: a referral loaded earlier is saved through a new context and the save is announced.
+        // J1: a referral loaded earlier is saved through a new context and the save is announced;
+        // a copy loaded before that save is saved over it.
         [Fact]
         public void Update_SavesDetachedReferral()
         {
             var mgr = new ReferralManager();
+            EFR_REFERRAL stale = mgr.getReferralByReferralID(1017);
             EFR_REFERRAL r = mgr.getReferralByReferralID(1017);
             r.CITY = "Norfolk";
             r.CALTEFEN_CONTACT_NAME = "Dr. Vale";
@@ -119,6 +121,10 @@ namespace EFR_Lib.Tests
             EFR_REFERRAL back = new ReferralManager().getReferralByReferralID(1017);
             Assert.Equal(new[] { "Norfolk", "Dr. Vale" }, new[] { back.CITY, back.CALTEFEN_CONTACT_NAME });
             Assert.Equal("Closed", back.STD_REFERRALST.NAME);
+            stale.CALTEFEN_CONTACT_PHONE = "555-0142";
+            mgr.Update(stale);
+            back = new ReferralManager().getReferralByReferralID(1017);
+            Assert.Equal(new[] { "Norfolk", "555-0142" }, new[] { back.CITY, back.CALTEFEN_CONTACT_PHONE });
         }
 
         // J2: new referrals (status 4) are triaged: a later one of a patient with an older
@@ -186,12 +192,14 @@ namespace EFR_Lib.Tests
             Assert.Empty(new ContactLogManager().SelectByID(1010));
         }
 
-        // J3: a contact loaded earlier is saved through a new context; other registries' contacts are not found.
+        // J3: a contact loaded earlier is saved through a new context, also over a save made since it
+        // was loaded; other registries' contacts are not found.
         [Fact]
         public void ContactLog_UpdateContact()
         {
             var mgr = new ContactLogManager();
             Assert.Null(mgr.SelectByContactID(1004));
+            CONTACT_LOG stale = mgr.SelectByContactID(1003);
             CONTACT_LOG c = mgr.SelectByContactID(1003);
             Assert.Equal("Qorvath", c.REFERRAL.PATIENT.LAST_NAME);
             c.CONTACT_MESSAGE_TEXT = "Edited";
@@ -203,6 +211,10 @@ namespace EFR_Lib.Tests
             CONTACT_LOG back = new ContactLogManager().SelectByContactID(1003);
             Assert.Equal("Edited", back.CONTACT_MESSAGE_TEXT);
             Assert.True(back.FOLLOWUP_REQUIRED_FLAG);
+            stale.CONTACT_REASON_TEXT = "Stale";
+            mgr.Update(stale);
+            back = new ContactLogManager().SelectByContactID(1003);
+            Assert.Equal(new[] { "Edited", "Stale" }, new[] { back.CONTACT_MESSAGE_TEXT, back.CONTACT_REASON_TEXT });
         }
 
         // J4: the EFR patient list pages by a sort string and the count covers all of it.
@@ -256,11 +268,12 @@ namespace EFR_Lib.Tests
             Assert.Null(mgr.SelectByID(0));
         }
 
-        // J4: a patient loaded earlier is saved and read back.
+        // J4: a patient loaded earlier is saved and read back, also over a save made since it was loaded.
         [Fact]
         public void Patients_Update()
         {
             var mgr = new EFRPatientManager();
+            PATIENT stale = mgr.SelectByID(1008);
             PATIENT p = mgr.SelectByID(1008);
             p.HOME_PHONE = "555-0199";
             p.MIDDLE_NAME = "J";
@@ -270,6 +283,10 @@ namespace EFR_Lib.Tests
             Assert.Equal(SaveStatus.Success, status);
             PATIENT back = new EFRPatientManager().SelectByID(1008);
             Assert.Equal(new[] { "555-0199", "Updaterow, Eve J" }, new[] { back.HOME_PHONE, back.FullName });
+            stale.WORK_PHONE = "555-0100";
+            Assert.Equal(1008, mgr.Update(stale));
+            back = new EFRPatientManager().SelectByID(1008);
+            Assert.Equal(new[] { "555-0199", "555-0100" }, new[] { back.HOME_PHONE, back.WORK_PHONE });
         }
     }
 }
