@@ -129,30 +129,29 @@ namespace EFR_Lib
                 {
                     _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                 }
-                catch
+                catch (ChangeConflictException)
                 {
-                    // A failure on submit is caught, and conflicts are resolved by keeping the
-                    // local changes. The changes are not submitted again, so the caller gets no
-                    // error.
+                    // Conflicts are resolved by keeping the local changes, which are then
+                    // submitted again; any other failure reaches the caller.
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                 }
             }
         }
 
         public void UpdateKitActivity(WKF_CASE wCase, Func<bool> checkDups)
         {
-            // Only the first loaded activity and its first shipping detail are checked. An empty
-            // SHIPPING_DETAILs collection that is not null would throw here. The KIT_COMPLETE
-            // check runs before the KIT_RECEIVED check, so when both apply, KIT_COMPLETE is added
-            // to the list first.
-            if (wCase.WKF_CASE_ACTIVITies[0].SHIPPING_DETAILs != null &&
+            // Only the first loaded activity and its first shipping detail, if it has one, are
+            // checked. The KIT_COMPLETE check runs before the KIT_RECEIVED check, so when both
+            // apply, KIT_COMPLETE is added to the list first.
+            if (wCase.WKF_CASE_ACTIVITies[0].SHIPPING_DETAILs.Count > 0 &&
                 wCase.WKF_CASE_ACTIVITies[0].SHIPPING_DETAILs[0].SURVEY_RECEIVED_FLAG && !ActivityExists(wCase.WKF_CASE_ID,
                     WorkFlowActivityTypes.KIT_COMPLETE) && checkDups())
             {
                 InitiateActivity(wCase, WorkFlowActivityTypes.KIT_COMPLETE);
             }
 
-            if (wCase.WKF_CASE_ACTIVITies[0].SHIPPING_DETAILs != null)
+            if (wCase.WKF_CASE_ACTIVITies[0].SHIPPING_DETAILs.Count > 0)
             {
                 if (wCase.WKF_CASE_ACTIVITies[0].SHIPPING_DETAILs[0].RECEIVED_DATE.HasValue && !ActivityExists(wCase.WKF_CASE_ID,
                         WorkFlowActivityTypes.KIT_RECEIVED) && checkDups())
@@ -177,6 +176,7 @@ namespace EFR_Lib
                 catch (ChangeConflictException)
                 {
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges();
                 }
             }
         }
@@ -332,10 +332,9 @@ namespace EFR_Lib
 
                 NewKitOrdersCount = retList.Count();
 
-                // The whole result is built in memory before paging, and NewKitOrdersCount keeps
-                // the count before paging. The sort argument is set to a default but is not
-                // applied.
-                return retList.Skip(startRow).Take(maxRows).ToList();
+                // The whole result is built in memory before sorting and paging, and
+                // NewKitOrdersCount keeps the count before paging.
+                return retList.OrderBy(sort).Skip(startRow).Take(maxRows).ToList();
             }
         }
 

@@ -301,11 +301,12 @@ namespace EFR_Lib
                     RaiseSaveEvent(this, args);
 
                 }
-                catch
+                catch (ChangeConflictException)
                 {
-                    // On failure, conflicts are resolved keeping this caller's values, but nothing
-                    // is resubmitted and the save event is not raised.
+                    // On a conflict, this caller's values are kept and submitted again, and the save
+                    // event is not raised; any other failure reaches the caller.
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                 }
             }
         }
@@ -339,10 +340,12 @@ namespace EFR_Lib
                     case "FRAGMENT_PROD_EVENT_DATE":
                         field = "Producing Event Date";
                         break;
+                    default:
+                        field = string.Empty;
+                        break;
                 }
 
-                // field is not reset per member, so an unlisted column carries the previous
-                // member's label, or empty when it comes first.
+                // An unlisted column has an empty label.
                 CreateHistoryLogEntry(field, info, context, caseId, "UpdateField");
             }
         }

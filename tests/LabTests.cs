@@ -23,7 +23,7 @@ namespace EFR_Lib.Tests
                 return db.GetTable<LABRESULT_CHANGE_TRACKING>().Where(h => h.WKF_CASE_ID == caseId).OrderBy(h => h.LABRESULT_CHANGE_TRACKING_ID).ToList();
         }
 
-        // J8: the groups of patients awaiting kits at a facility, then the new orders of one group.
+        // J8: the groups of patients awaiting kits at a facility, then the new orders of one group, sorted.
         [Fact]
         public void KitOrders_GroupsThenNewOrdersOfAGroup()
         {
@@ -38,6 +38,8 @@ namespace EFR_Lib.Tests
             Assert.Equal(2001, order.WkfCaseId);
             Assert.Equal(@"VA\tester", order.TEFSCRep);
             Assert.Equal(1, manager.GetNewLabKitOrdersCount(2001, 3));
+            Assert.Equal(new[] { 2095, 2094 }, manager.GetNewLabKitOrders(2003, 3, 0, null, 10).Select(o => o.WkfCaseId));
+            Assert.Equal(new[] { 2094 }, manager.GetNewLabKitOrders(2003, 3, 0, "WkfCaseId", 1).Select(o => o.WkfCaseId));
         }
 
         // J8: a bad or empty facility id lists every facility; the count is that of the last call, before paging.
@@ -125,7 +127,8 @@ namespace EFR_Lib.Tests
         }
 
         // J8: the kit's details hold only the asked activity and its shipping rows; a received kit with
-        // its survey adds KIT_COMPLETE and KIT_RECEIVED once, and only when the duplicate check allows it.
+        // its survey adds KIT_COMPLETE and KIT_RECEIVED once, and only when the duplicate check allows it;
+        // a kit not shipped yet is saved as it is.
         [Fact]
         public void UpdateKitActivity_AddsCompleteAndReceived()
         {
@@ -147,6 +150,8 @@ namespace EFR_Lib.Tests
             Assert.Equal(new[] { 2, 4, 5, 6 }, types());
             manager.UpdateKitActivity(manager.KitOrderDetails(2007), () => true);
             Assert.Equal(new[] { 2, 4, 5, 6 }, types());
+            manager.UpdateKitActivity(manager.KitOrderDetails(2004), () => true);
+            Assert.Equal(2004, saved);
             using (var db = Db())
                 Assert.All(db.WKF_CASE_ACTIVITies.Where(a => a.WKF_CASE_ID == 2007 && a.STD_WKFACTIVITYTYPE_ID > 4).ToList(),
                     a => Assert.Equal(new object[] { 1, "Rep Seven", "Nurse Seven" }, new object[] { a.STD_WKFACTIVITYSTS_ID, a.REPRESENTATIVE_NAME, a.CONTACT_NAME }));
@@ -213,13 +218,15 @@ namespace EFR_Lib.Tests
             Assert.Equal(2020, manager.GetLabOrderByCaseId(2020).WKF_CASE_ACTIVITY_ID);
         }
 
-        // J9: a saved lab order writes one history row per changed field only when the case has archived records.
+        // J9: a saved lab order writes one history row per changed field only when the case has archived records;
+        // a copy loaded before that save clears its accession number over it.
         [Theory]
         [InlineData(2020, true)]
         [InlineData(2021, false)]
         public void LabOrderUpdate_HistoryOnlyWithArchivedRecords(int activityId, bool history)
         {
             var manager = new LabOrderManager();
+            var stale = manager.getLabOrderByOrderID(activityId);
             var activity = manager.getLabOrderByOrderID(activityId);
             var order = activity.LAB_ORDERs.Single();
             order.LAB_ID_NUMBER = "NEW" + activityId;
@@ -227,12 +234,14 @@ namespace EFR_Lib.Tests
             order.LAB_REPORT_DATE = new DateTime(2024, 5, 6);
             order.FRAGMENT_PROD_EVENT_DATE = new DateTime(2020, 1, 2);
             manager.Update(activity);
+            stale.LAB_ORDERs.Single().BSO_NUMBER = null;
+            manager.Update(stale);
 
             using (var db = Db())
             {
                 var saved = db.LAB_ORDERs.Single(o => o.LAB_ORDER_ID == activityId);
-                Assert.Equal(new object[] { "NEW" + activityId, "NEWCODE", new DateTime(2024, 5, 6), new DateTime(2020, 1, 2) },
-                    new object[] { saved.LAB_ID_NUMBER, saved.METALS_LAB_CODE, saved.LAB_REPORT_DATE, saved.FRAGMENT_PROD_EVENT_DATE });
+                Assert.Equal(new object[] { "NEW" + activityId, "NEWCODE", new DateTime(2024, 5, 6), new DateTime(2020, 1, 2), null },
+                    new object[] { saved.LAB_ID_NUMBER, saved.METALS_LAB_CODE, saved.LAB_REPORT_DATE, saved.FRAGMENT_PROD_EVENT_DATE, saved.BSO_NUMBER });
             }
             var rows = History(activityId);
             if (!history)
@@ -240,8 +249,9 @@ namespace EFR_Lib.Tests
                 Assert.Empty(rows);
                 return;
             }
-            Assert.Equal(new[] { "Lab Code", "Lab ID", "Metals Lab Report Date", "Producing Event Date" }, rows.Select(h => h.CHANGE_FIELD).OrderBy(f => f));
+            Assert.Equal(new[] { "Accession #", "Lab Code", "Lab ID", "Metals Lab Report Date", "Producing Event Date" }, rows.Select(h => h.CHANGE_FIELD).OrderBy(f => f));
             Assert.Equal("'LID2020' was changed to 'NEW2020'", rows.Single(h => h.CHANGE_FIELD == "Lab ID").CHANGE_DESCRIPTION);
+            Assert.Equal("'HQBSO2020' was changed to ''", rows.Single(h => h.CHANGE_FIELD == "Accession #").CHANGE_DESCRIPTION);
             Assert.Equal("'' was changed to '" + new DateTime(2020, 1, 2).ToShortDateString() + "'", rows.Single(h => h.CHANGE_FIELD == "Producing Event Date").CHANGE_DESCRIPTION);
         }
 
