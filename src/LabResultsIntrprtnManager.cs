@@ -94,8 +94,8 @@ namespace EFR_Lib
                                                     where e.WKF_CASE_ACTIVITY_ID == workflowActivityId
                                                     select e).FirstOrDefault();
                     // The letter is looked up by its workflow activity; a workflow activity id of
-                    // zero or less skips the delete and returns 0.
-                    _db.INTERPRETATION_LETTERs.DeleteOnSubmit(letter);
+                    // zero or less, or an activity without a letter, skips the delete and returns 0.
+                    if (letter != null) _db.INTERPRETATION_LETTERs.DeleteOnSubmit(letter);
                     try
                     {
                         _db.SubmitChanges(ConflictMode.ContinueOnConflict);
@@ -104,8 +104,9 @@ namespace EFR_Lib
                     }
                     catch (ChangeConflictException)
                     {
-                        // A conflict keeps the delete made here and still returns 0.
+                        // A conflict keeps the delete made here, submits it again and returns 0.
                         _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                        _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                         returnCode = 0;
                     }
                     catch (Exception e)
@@ -142,8 +143,9 @@ namespace EFR_Lib
                         catch (ChangeConflictException)
                         {
                             // On a conflict the changes made here are kept over the values in the
-                            // database; the return code stays 0.
+                            // database and submitted again; the return code stays 0.
                             _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                            _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                         }
                         catch (Exception e)
                         {
@@ -184,6 +186,7 @@ namespace EFR_Lib
                             catch (ChangeConflictException)
                             {
                                 _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                                _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                             }
                             catch (Exception e)
                             {
@@ -217,6 +220,7 @@ namespace EFR_Lib
                         catch (ChangeConflictException)
                         {
                             _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                            _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                         }
                         catch (Exception e)
                         {
@@ -424,8 +428,10 @@ namespace EFR_Lib
                 }
                 catch (ChangeConflictException)
                 {
-                    // On a conflict the changes made here are kept and no save event is raised.
+                    // On a conflict the changes made here are kept and submitted again, and no save
+                    // event is raised.
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges();
                 }
             }
         }
@@ -448,6 +454,7 @@ namespace EFR_Lib
                 catch (ChangeConflictException)
                 {
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges();
                 }
             }
         }

@@ -42,14 +42,12 @@ namespace EFR_Lib
                             updated = (info.CurrentValue as DateTime?)?.ToShortDateString() ?? string.Empty;
                             break;
                         case "String":
-                            // Unlike the DateTime branch, a null value here throws rather than
-                            // logging an empty string.
-                            original = info.OriginalValue.ToString();
-                            updated = info.CurrentValue.ToString();
+                            original = info.OriginalValue?.ToString() ?? string.Empty;
+                            updated = info.CurrentValue?.ToString() ?? string.Empty;
                             break;
                         case "Boolean":
-                            original = (bool)info.OriginalValue ? "True" : "False";
-                            updated = (bool)info.CurrentValue ? "True" : "False";
+                            original = (info.OriginalValue as bool?)?.ToString() ?? string.Empty;
+                            updated = (info.CurrentValue as bool?)?.ToString() ?? string.Empty;
                             break;
                         case "Char":
                             // Nullable char maps 'Y' to "True", any other character to "False",
@@ -63,8 +61,8 @@ namespace EFR_Lib
                     change.CHANGE_FIELD = "Fragment Details";
                     break;
                 case "updateAnalyteField":
-                    original = info.OriginalValue.ToString();
-                    updated = info.CurrentValue.ToString();
+                    original = info.OriginalValue?.ToString();
+                    updated = info.CurrentValue?.ToString();
                     change.CHANGE_FIELD = "Analyte Data";
                     change.CHANGE_DESCRIPTION = "Fragment #" + fragment.FRAGMENT_ID_NUMBER + " Analyte \"" + analyteName + "\" field \"" + field + " \"" + original + "\" was changed to \"" + updated + "\".";
                     break;
@@ -135,6 +133,9 @@ namespace EFR_Lib
                     case "LAB_REFERENCE_RANGE":
                         fieldDescription = "Reference Range";
                         break;
+                    default:
+                        fieldDescription = string.Empty;
+                        break;
                 }
 
                 CreateHistoryLogEntry(fieldDescription, item, context, caseId, "UpdateAnalyteField");
@@ -180,15 +181,16 @@ namespace EFR_Lib
             // Assigns the shared _db field, which is disposed when the using block ends.
             using (_db = GetDataContext())
             {
-                // Returns 0 when no case owns the activity; SingleOrDefault throws if the case has
-                // more than one lab results activity.
+                // Returns 0 when no case owns the activity, or the case has no lab results activity
+                // or lab order; SingleOrDefault throws if the case has more than one lab results
+                // activity.
                 return (from wc in _db.WKF_CASEs
                         where wc.WKF_CASE_ACTIVITies.Any(c => c.WKF_CASE_ACTIVITY_ID == ActivityId)
                         select new
                         {
                             wc,
                             c = wc.WKF_CASE_ACTIVITies.Where(c => c.STD_WKFACTIVITYTYPE_ID == Convert.ToInt16(WorkFlowActivityTypes.LabResults)).SingleOrDefault()
-                        }).Select(h => h.c.LAB_ORDERs.FirstOrDefault().LAB_ORDER_ID).FirstOrDefault();
+                        }).Select(h => (int?)h.c.LAB_ORDERs.FirstOrDefault().LAB_ORDER_ID).FirstOrDefault() ?? 0;
             }
         }
 

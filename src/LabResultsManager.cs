@@ -123,7 +123,7 @@ namespace EFR_Lib
                 newActivity.SynchroniseWithDataContext(_db);
 
                 // Returns 0 both on success and after a change conflict. Conflicts are resolved
-                // keeping local values but not submitted again. Other exceptions propagate.
+                // keeping local values and submitted again. Other exceptions propagate.
                 result = -1;
 
                 try
@@ -134,6 +134,7 @@ namespace EFR_Lib
                 catch (ChangeConflictException e)
                 {
                     _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+                    _db.SubmitChanges(ConflictMode.ContinueOnConflict);
                     result = 0;
                 }
             }
@@ -249,8 +250,9 @@ namespace EFR_Lib
         }
         catch (ChangeConflictException e)
         {
-          // After a conflict the save event is not raised.
+          // After a conflict the changes are submitted again, and the save event is not raised.
           _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+          _db.SubmitChanges();
         }
       }
     }
@@ -285,21 +287,21 @@ namespace EFR_Lib
                 ProcessSpecimenAnalysisUpdate(analyte, _db, wCase.WKF_CASE_ID);
           }
 
-          // The filter goes through SPECIMEN_ANALYSI, so each detail here must have a parent
-          // specimen analysis with a loaded activity.
-          foreach (RegistriesDA.ANALYSIS_DETAIL details in changeSet.Updates.OfType<RegistriesDA.ANALYSIS_DETAIL>().Where(a => a.SPECIMEN_ANALYSI.WKF_CASE_ACTIVITY.STD_WKFACTIVITYTYPE_ID == Convert.ToInt16(RegistriesBO.WorkFlowActivityTypes.Results)))
+          // The filter goes through SPECIMEN_ANALYSI, so a detail of a fragment analysis, or one
+          // whose specimen analysis is not loaded, is not logged.
+          foreach (RegistriesDA.ANALYSIS_DETAIL details in changeSet.Updates.OfType<RegistriesDA.ANALYSIS_DETAIL>().Where(a => a.SPECIMEN_ANALYSI?.WKF_CASE_ACTIVITY.STD_WKFACTIVITYTYPE_ID == Convert.ToInt16(RegistriesBO.WorkFlowActivityTypes.Results)))
           {
             if (_workflow.AnyArchivedRecords(wCase.WKF_CASE_ID))
                 ProcessAnalysisDetailUpdate(details, _db, wCase.WKF_CASE_ID);
           }
 
-          foreach (RegistriesDA.ANALYSIS_DETAIL details in changeSet.Inserts.OfType<RegistriesDA.ANALYSIS_DETAIL>().Where(a => a.SPECIMEN_ANALYSI.WKF_CASE_ACTIVITY.STD_WKFACTIVITYTYPE_ID == Convert.ToInt16(RegistriesBO.WorkFlowActivityTypes.Results)))
+          foreach (RegistriesDA.ANALYSIS_DETAIL details in changeSet.Inserts.OfType<RegistriesDA.ANALYSIS_DETAIL>().Where(a => a.SPECIMEN_ANALYSI?.WKF_CASE_ACTIVITY.STD_WKFACTIVITYTYPE_ID == Convert.ToInt16(RegistriesBO.WorkFlowActivityTypes.Results)))
           {
             if (_workflow.AnyArchivedRecords(wCase.WKF_CASE_ID))
                 ProcessAnalysisDetailInsert(details, _db, wCase.WKF_CASE_ID);
           }
 
-          foreach (RegistriesDA.ANALYSIS_DETAIL details in changeSet.Deletes.OfType<RegistriesDA.ANALYSIS_DETAIL>().Where(a => a.SPECIMEN_ANALYSI.WKF_CASE_ACTIVITY.STD_WKFACTIVITYTYPE_ID == Convert.ToInt16(RegistriesBO.WorkFlowActivityTypes.Results)))
+          foreach (RegistriesDA.ANALYSIS_DETAIL details in changeSet.Deletes.OfType<RegistriesDA.ANALYSIS_DETAIL>().Where(a => a.SPECIMEN_ANALYSI?.WKF_CASE_ACTIVITY.STD_WKFACTIVITYTYPE_ID == Convert.ToInt16(RegistriesBO.WorkFlowActivityTypes.Results)))
           {
             if (_workflow.AnyArchivedRecords(wCase.WKF_CASE_ID))
                 ProcessAnalysisDetailDelete(details, _db, wCase.WKF_CASE_ID);
@@ -315,6 +317,7 @@ namespace EFR_Lib
         catch (ChangeConflictException e)
         {
           _db.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
+          _db.SubmitChanges();
         }
       }     
     }
@@ -344,8 +347,7 @@ namespace EFR_Lib
     private void ProcessSpecimenAnalysisUpdate(RegistriesDA.SPECIMEN_ANALYSI analyte, RegistriesDA.RegistriesLinqDataContext context, int caseId)
     {
       System.Data.Linq.ModifiedMemberInfo[] modifiedMembers = context.SPECIMEN_ANALYSIs.GetModifiedMembers(analyte);
-      // The label is declared outside the loop. A field not listed below keeps the previous
-      // field's label, or the empty string for the first field, and is still logged.
+      // A field not listed below is logged with an empty label.
       string fieldDescription = string.Empty;
       foreach (System.Data.Linq.ModifiedMemberInfo item in modifiedMembers)
       {
@@ -368,6 +370,9 @@ namespace EFR_Lib
             break;
           case "ANALYTE_VOLUME_NUMBER":
             fieldDescription = "Volume of Analyte Test";
+            break;
+          default:
+            fieldDescription = string.Empty;
             break;
         }
 

@@ -78,7 +78,8 @@ namespace EFR_Lib.Tests
             Assert.Equal(expected, analytes == null ? null : string.Join(",", analytes.OrderByDescending(a => a.Analyte).Select(a => a.TestMethod + "|" + a.Analyte + "|" + a.Result + "|" + a.Range)));
         }
 
-        // J11: a letter is queued for printing and listed by case type; a new letter is saved, edited and deleted.
+        // J11: a letter is queued for printing and listed by case type; a new letter is saved, edited (also
+        // through a copy loaded before that edit) and deleted, and deleting it again does nothing.
         [Fact]
         public void Letters_PrintQueueUpdateAndDelete()
         {
@@ -91,19 +92,26 @@ namespace EFR_Lib.Tests
             var added = new INTERPRETATION_LETTER { WKF_CASE_ACTIVITY_ID = 2072, PATIENT_NAME = "Pim Hqintwait", PATIENT_INTERPRETATION_TEXT = "Draft" };
             added.SetAsInsertOnSubmit();
             Assert.Equal(0, manager.UpdateInterpretationLetter(added));
-            var saved = manager.GetLabInterpretationDetails(2070).WKF_CASE_ACTIVITies.Single(a => a.WKF_CASE_ACTIVITY_ID == 2072).INTERPRETATION_LETTERs.Single();
+            Func<INTERPRETATION_LETTER> load = () => manager.GetLabInterpretationDetails(2070).WKF_CASE_ACTIVITies.Single(a => a.WKF_CASE_ACTIVITY_ID == 2072).INTERPRETATION_LETTERs.Single();
+            var saved = load();
+            var stale = load();
             saved.PATIENT_INTERPRETATION_TEXT = "Final";
             Assert.Equal(0, manager.UpdateInterpretationLetter(saved));
-            Assert.Equal("Final", manager.GetLetterContent(2072, "0").Single().InterpretationText);
+            stale.PATIENT_CITY = "Lettertown";
+            Assert.Equal(0, manager.UpdateInterpretationLetter(stale));
+            var content = manager.GetLetterContent(2072, "0").Single();
+            Assert.Equal(new[] { "Final", "Lettertown" }, new[] { content.InterpretationText, content.City });
             Assert.Equal(0, manager.DeleteInterpretationLetter(2072));
             Assert.Empty(manager.GetLetterContent(2072, "0"));
+            Assert.Equal(0, manager.DeleteInterpretationLetter(2072));
 
             var batch = manager.GetBatchPrintingStatus();
             Assert.NotNull(batch);
             Assert.Equal(0, manager.UpdateLetterBatchPrintingStatus(batch));
         }
 
-        // J11: approving an accepted result, and correcting the patient's registry address, on the interpretation page.
+        // J11: approving an accepted result, and correcting the patient's registry address (also through a copy
+        // loaded before), on the interpretation page.
         [Fact]
         public void UpdateInterpretationActivity_ActivityAndPatient()
         {
@@ -113,15 +121,19 @@ namespace EFR_Lib.Tests
             manager.UpdateInterpretationActivity(wCase.WKF_CASE_ACTIVITies.Single(a => a.WKF_CASE_ACTIVITY_ID == 2080));
 
             var patient = manager.GetLabInterpretationDetails(2080).REFERRAL.PATIENT;
+            var stale = manager.GetLabInterpretationDetails(2080).REFERRAL.PATIENT;
             patient.REGISTRY_DEMOGRAPHICs.Single().ADDRESS_LINE1 = "80 New Rd";
             int saved = 0;
             manager.Save += (s, e) => saved = e.SavedItemId;
             manager.UpdateInterpretationActivity(patient);
             Assert.Equal(2080, saved);
+            stale.REGISTRY_DEMOGRAPHICs.Single().CITY = "Newcity";
+            manager.UpdateInterpretationActivity(stale);
             using (var db = LabTests.Db())
             {
                 Assert.Equal(7, db.WKF_CASE_ACTIVITies.Single(a => a.WKF_CASE_ACTIVITY_ID == 2080).STD_WKFACTIVITYSTS_ID);
-                Assert.Equal("80 New Rd", db.GetTable<REGISTRY_DEMOGRAPHIC>().Single(d => d.REGISTRY_DEMOGRAPHIC_ID == 2080).ADDRESS_LINE1);
+                var demographic = db.GetTable<REGISTRY_DEMOGRAPHIC>().Single(d => d.REGISTRY_DEMOGRAPHIC_ID == 2080);
+                Assert.Equal(new[] { "80 New Rd", "Newcity" }, new[] { demographic.ADDRESS_LINE1, demographic.CITY });
             }
         }
 

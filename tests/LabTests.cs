@@ -298,6 +298,7 @@ namespace EFR_Lib.Tests
             Assert.Equal("Tungsten", frag.FRAGMENT_ANALYSIs.Single(f => f.FRAGMENT_ID_NUMBER == "F-2").ANALYSIS_DETAILs.Single().STD_ANALYTETYPE.NAME);
             Assert.Equal(2040, frag.LAB_ORDERs.Single().LAB_ORDER_ID);
             Assert.Equal(2040, manager.GetLabOrderId(2040));
+            Assert.Equal(0, manager.GetLabOrderId(2004));
         }
 
         // J10: the copy is the whole result graph as new rows, starting pending; the source rows stay.
@@ -322,19 +323,42 @@ namespace EFR_Lib.Tests
             }
         }
 
-        // J10: an edited analyte is saved on its own.
+        // J10: an edited analyte is saved on its own, also through a copy loaded before that save.
         [Fact]
         public void UpdateAnalyte_SavesTheDetail()
         {
             var manager = new LabResultsManager();
-            var detail = manager.GetLabResultDetails(2034).WKF_CASE_ACTIVITies[0].SPECIMEN_ANALYSIs[0].ANALYSIS_DETAILs.Single();
+            Func<ANALYSIS_DETAIL> load = () => manager.GetLabResultDetails(2034).WKF_CASE_ACTIVITies[0].SPECIMEN_ANALYSIs[0].ANALYSIS_DETAILs.Single();
+            var detail = load();
+            var stale = load();
             detail.RESULT_TEXT = "0.099";
             int saved = 0;
             manager.Save += (s, e) => saved = e.SavedItemId;
             manager.UpdateAnalyte(detail);
             Assert.Equal(2038, saved);
+            stale.LAB_REFERENCE_RANGE = "0-1";
+            manager.UpdateAnalyte(stale);
             using (var db = Db())
-                Assert.Equal("0.099", db.ANALYSIS_DETAILs.Single(d => d.ANALYSIS_DETAIL_ID == 2038).RESULT_TEXT);
+            {
+                var back = db.ANALYSIS_DETAILs.Single(d => d.ANALYSIS_DETAIL_ID == 2038);
+                Assert.Equal(new[] { "0.099", "0-1" }, new[] { back.RESULT_TEXT, back.LAB_REFERENCE_RANGE });
+            }
+        }
+
+        // J10: edited fragment lab results are saved, also through a copy loaded before that save.
+        [Fact]
+        public void UpdateResultActivity_FragmentLabCase()
+        {
+            var manager = new LabResultsManager();
+            Func<WKF_CASE, ANALYSIS_DETAIL> detail = c => c.WKF_CASE_ACTIVITies.Single().FRAGMENT_ANALYSIs.Single(f => f.FRAGMENT_ID_NUMBER == "F-2").ANALYSIS_DETAILs.Single();
+            var wCase = manager.GetLabResultDetails(2040);
+            var stale = manager.GetLabResultDetails(2040);
+            detail(wCase).RESULT_TEXT = "0.3";
+            manager.UpdateResultActivity(wCase);
+            detail(stale).LAB_REFERENCE_RANGE = "0-2";
+            manager.UpdateResultActivity(stale);
+            var back = detail(manager.GetLabResultDetails(2040));
+            Assert.Equal(new[] { "0.3", "0-2" }, new[] { back.RESULT_TEXT, back.LAB_REFERENCE_RANGE });
         }
 
         // J10: saving edited results (changed, added and deleted analytes) writes history rows only when
